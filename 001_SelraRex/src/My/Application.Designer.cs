@@ -1,0 +1,4 @@
+namespace SelraRex.My {
+    public partial class Application {
+    }
+}
