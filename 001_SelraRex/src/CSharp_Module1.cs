@@ -23,7 +23,7 @@ using Microsoft.Win32.TaskScheduler;
 
 namespace SelraRex
 {
-    public sealed partial class Module1
+    public static partial class Module1
     {
         public struct FileMetaData_Structure_Type
         {

@@ -8,7 +8,7 @@ using Microsoft.VisualBasic.CompilerServices;
 
 namespace SelraRex
 {
-    public sealed partial class Module1
+    public static partial class Module1
     {
         /// <summary>
         /// Null becomes an empty string, so these parameters never send NULL. Absent values are

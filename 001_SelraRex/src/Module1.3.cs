@@ -13,7 +13,7 @@ using System.Web;
 using System.Windows.Forms;
 namespace SelraRex
 {
-	public sealed partial class Module1
+	public static partial class Module1
 	{
 		public static bool DP_CAReq()
 		{

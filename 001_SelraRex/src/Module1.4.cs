@@ -8,7 +8,7 @@ using System.Globalization;
 
 namespace SelraRex
 {
-    public sealed partial class Module1
+    public static partial class Module1
     {
         /// <summary>
         /// Returns false on any database error, after logging the message and the statement. On
@@ -609,16 +609,6 @@ namespace SelraRex
             SQL_Transaction = SQL_Connection.BeginTransaction(IsolationLevel.Snapshot);
 
             return j;
-        }
-
-        /// <summary>
-        /// Null becomes an empty string because SqlClient rejects a parameter whose Value is a
-        /// plain null as not supplied. So no caller here ever writes DBNull: missing text is stored
-        /// as '' and every value goes out as a string parameter.
-        /// </summary>
-        private static void AddSqlParameter(System.Data.SqlClient.SqlCommand Command, string Name, string Value)
-        {
-            Command.Parameters.AddWithValue(Name, Value ?? "");
         }
     }
 }

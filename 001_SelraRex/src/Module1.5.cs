@@ -8,7 +8,7 @@ using System.Globalization;
 
 namespace SelraRex
 {
-    public sealed partial class Module1
+    public static partial class Module1
     {
 
         public static int DB_Do_Systems_Software_Updates(SW_Rec_Type SW, int Systems_ID)

@@ -12,7 +12,7 @@ using SelraRex.My;
 
 namespace SelraRex
 {
-	public sealed partial class Module1
+	public static partial class Module1
 	{
 		
 		public static bool Set_Reg_Val (long Reg_Handle, long DataType, string ValueName, object Value)

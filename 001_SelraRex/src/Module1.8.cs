@@ -11,7 +11,7 @@ using System.Windows.Forms;
 
 namespace SelraRex
 {
-    public sealed partial class Module1
+    public static partial class Module1
     {
         /// <summary>
         /// Builds SW_Rec_Array from four sources, in order: the machine-wide 64-bit view, the

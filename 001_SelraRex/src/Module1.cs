@@ -225,9 +225,9 @@ namespace SelraRex
             if (DP_URL != "")
             {
                 long hReg;
-                hReg = Get_Reg_Handle(HKEY_LOCAL_MACHINE, @"SOFTWARE\" + "SOLMEREN-Deploy", KEY_SET_VALUE, useX86: false);
+                hReg = Get_Reg_Handle(HKEY_LOCAL_MACHINE, @"SOFTWARE\" + "SOLMEREN-Deploy", KEY_SET_VALUE, Force64: false);
                 Set_Reg_Val(hReg, 1L, Product_Information_DP_URL, DP_URL);
-                hReg = Get_Reg_Handle(HKEY_LOCAL_MACHINE, @"SOFTWARE\" + "SOLMEREN-Deploy", KEY_SET_VALUE, useX86: true);
+                hReg = Get_Reg_Handle(HKEY_LOCAL_MACHINE, @"SOFTWARE\" + "SOLMEREN-Deploy", KEY_SET_VALUE, Force64: true);
                 Set_Reg_Val(hReg, 1L, Product_Information_DP_URL, DP_URL);
             }
 

@@ -1,0 +1,59 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SelraRex.Tests
+{
+    /// <summary>
+    /// A stand-in machine of its own (registry, WMI, tasks) and a deploy share, and the programs
+    /// started on it by the README's start command.
+    /// </summary>
+    public class Machine
+    {
+        public static readonly string Top = FindTop();
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "standin-test-" + Guid.NewGuid().ToString("N"));
+        public string Dir => Path.Combine(Root, "m");
+        public string Share => Path.Combine(Root, "share");
+        public string Log => File.ReadAllText(Path.Combine(Dir, "Temp", "SOLMEREN-Inventory.Log"));
+        public string ComputerName = "STANDIN-PC";
+
+        public Machine(string registry = "", string systemIni = "[Deploy-Product-Information]\r\n")
+        {
+            Directory.CreateDirectory(Path.Combine(Share, "Schedule"));
+            Directory.CreateDirectory(Path.Combine(Dir, "tasks"));
+            File.WriteAllText(Path.Combine(Share, "Schedule", "System.Ini"), systemIni);
+            File.WriteAllText(Path.Combine(Dir, "registry.reg"), "Windows Registry Editor Version 5.00\r\n\r\n" + registry);
+        }
+
+        public string File_In(string relative) => Path.Combine(Dir, relative);
+
+        public int Run(string program, params string[] args)
+        {
+            var start = new ProcessStartInfo("bash") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            start.Arguments = "\"" + Path.Combine(Top, "stubs", "start.sh") + "\" " + program;
+            foreach (string a in args)
+                start.Arguments += " \"" + a + "\"";
+            start.EnvironmentVariables["WINDOWS_STANDIN"] = Dir;
+            start.EnvironmentVariables["Computername"] = ComputerName;
+            using (var p = Process.Start(start))
+            {
+                Output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                return p.ExitCode;
+            }
+        }
+
+        public string Output;
+
+        static string FindTop()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "stubs", "start.sh")))
+                dir = Path.GetDirectoryName(dir);
+            return dir;
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+using Xunit;
+
+namespace SelraRex.Tests
+{
+    public class RulesTests
+    {
+        [Fact]
+        public void Sql_password_is_TripleDES_of_the_MD5_key_in_Base64()
+        {
+            using (var des = new TripleDESCryptoServiceProvider { Mode = CipherMode.ECB })
+            {
+                des.Key = MD5.Create().ComputeHash(Encoding.ASCII.GetBytes("<TRIPLE_DES_KEY>"));
+                byte[] plain = Encoding.ASCII.GetBytes("Pa55-word!");
+                string stored = Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
+                Assert.Equal("Pa55-word!", Crypto.ah.DecryptTripleDES(stored, "<TRIPLE_DES_KEY>"));
+            }
+            Assert.ThrowsAny<Exception>(() => Crypto.ah.DecryptTripleDES("not base64!", "<TRIPLE_DES_KEY>"));
+        }
+
+        [Fact]
+        public void StructToXML_encodes_string_fields_of_records_and_nested_arrays()
+        {
+            object sw = new[] { new Module1.SW_Rec_Type { DisplayName = "A&B <x>", Publisher = "O'Neil \"Q\"" } };
+            string xml = XML.structToXML(ref sw);
+            Assert.Contains("<DisplayName>AxFABC1B xFABC2xxFABC3</DisplayName>", xml);
+            Assert.Contains("<Publisher>OxFABC4Neil xFABC5QxFABC5</Publisher>", xml);
+            Assert.Equal("AxFABC1B xFABC2xxFABC3", ((Module1.SW_Rec_Type[])sw)[0].DisplayName);
+
+            // The system record is passed as a copy: its own fields stay, its arrays' records change.
+            object hw = new Module1.System_Rec_Type
+            {
+                Model = "M&M",
+                Processor_Rec_Array = new[] { new Module1.Processor_Type { Name = "Core<2>" } },
+            };
+            xml = XML.structToXML(ref hw);
+            Assert.Contains("<Model>M&amp;M</Model>", xml);
+            Assert.Contains("<Name>CorexFABC22xFABC3</Name>", xml);
+        }
+    }
+}

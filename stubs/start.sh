@@ -1,0 +1,30 @@
+#!/usr/bin/env bash
+# START COMMAND for the stand-in host: stubs/start.sh SelraRex|ValteNor [arguments...]
+# Sets the Windows environment of the stand-in machine in $WINDOWS_STANDIN (default ./standin),
+# gives the run its own machine certificate store and hosts file (a private mount namespace),
+# and runs the program under Xvfb with Mono.
+set -euo pipefail
+here=$(cd "$(dirname "$0")" && pwd)
+top=$(dirname "$here")
+program=${1:?usage: stubs/start.sh SelraRex|ValteNor [arguments...]}
+shift
+case "$program" in
+  SelraRex) exe="$top/001_SelraRex/bin/Debug/net48/SelraRex.exe" ;;
+  ValteNor) exe="$top/002_ValteNor/bin/Debug/net48/ValteNor.exe" ;;
+  *) echo "unknown program: $program" >&2; exit 2 ;;
+esac
+export WINDOWS_STANDIN=$(mkdir -p "${WINDOWS_STANDIN:-$PWD/standin}" && cd "${WINDOWS_STANDIN:-$PWD/standin}" && pwd)
+m=$WINDOWS_STANDIN
+export Computername=${Computername:-STANDIN-PC}
+export SystemDrive=${SystemDrive:-$m/C:}
+export WINDIR=${WINDIR:-$SystemDrive/Windows}
+export ProgramFiles="$SystemDrive/Program Files (x86)"
+export TMPDIR="$m/Temp" HOME="$m/Users/$Computername" XDG_CONFIG_HOME="$m/Users/$Computername/.config"
+export MONO_IOMAP=all MONO_REGISTRY_PATH="$m/mono-registry"
+mkdir -p "$TMPDIR" "$HOME" "$WINDIR" "$m/machine-certs" "$MONO_REGISTRY_PATH"
+[ -f "$m/hosts" ] || printf '127.0.0.1 localhost\n' > "$m/hosts"
+exec unshare -m bash -c '
+  mount --bind "$WINDOWS_STANDIN/machine-certs" /usr/share/.mono
+  mount --bind "$WINDOWS_STANDIN/hosts" /etc/hosts
+  exe=$1; shift
+  exec env "ProgramFiles(x86)=$ProgramFiles" xvfb-run -a mono "$exe" "$@"' start "$exe" "$@"

@@ -1,0 +1,14 @@
+#!/usr/bin/env bash
+# Builds both programs, the stand-ins and the tests, then runs all tests under Xvfb with Mono.
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet build SelraRex.Tests/SelraRex.Tests.csproj -nologo -v q
+runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
+set +e
+MONO_IOMAP=all xvfb-run -a mono "$runner" SelraRex.Tests/bin/Debug/net48/SelraRex.Tests.dll -noshadow "$@" | tee /tmp/xunit-summary.txt
+rc=${PIPESTATUS[0]}
+set -e
+# The closing line in the plain form: "N passed, N failed".
+sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' /tmp/xunit-summary.txt | tail -1 |
+  while read -r total errors failed skipped; do echo "$((total - failed - skipped)) passed, $((failed + errors)) failed, $skipped skipped"; done
+exit "$rc"
