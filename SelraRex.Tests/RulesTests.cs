@@ -21,6 +21,14 @@ namespace SelraRex.Tests
         }
 
         [Fact]
+        public void Product_codes_pack_into_the_installer_ID_and_other_keys_stay()
+        {
+            Assert.Equal("87654321DCBA10FE32547698BADCFE10", Module1.ProductCode_To_MSInstallerID(" {12345678-ABCD-EF01-2345-6789ABCDEF01} "));
+            Assert.False(Module1.IsProductCode("12345678-ABCD-EF01-2345-6789ABCDEF01"));
+            Assert.Equal("{1234-5678}", Module1.ProductCode_To_MSInstallerID("{1234-5678}"));
+        }
+
+        [Fact]
         public void StructToXML_encodes_string_fields_of_records_and_nested_arrays()
         {
             object sw = new[] { new Module1.SW_Rec_Type { DisplayName = "A&B <x>", Publisher = "O'Neil \"Q\"" } };

@@ -23,8 +23,9 @@ export TMPDIR="$m/Temp" HOME="$m/Users/$Computername" XDG_CONFIG_HOME="$m/Users/
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$m/mono-registry"
 mkdir -p "$TMPDIR" "$HOME" "$WINDIR" "$m/machine-certs" "$MONO_REGISTRY_PATH"
 [ -f "$m/hosts" ] || printf '127.0.0.1 localhost\n' > "$m/hosts"
-exec unshare -m bash -c '
+exec unshare -m -u bash -c '
+  hostname "$Computername"
   mount --bind "$WINDOWS_STANDIN/machine-certs" /usr/share/.mono
   mount --bind "$WINDOWS_STANDIN/hosts" /etc/hosts
   exe=$1; shift
-  exec env "ProgramFiles(x86)=$ProgramFiles" xvfb-run -a mono "$exe" "$@"' start "$exe" "$@"
+  exec xvfb-run -a env "ProgramFiles(x86)=$ProgramFiles" mono "$exe" "$@"' start "$exe" "$@"

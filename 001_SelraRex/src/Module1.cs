@@ -288,7 +288,8 @@ namespace SelraRex
         {
             bool AdjustToken = true;
             int Last_DLL_Error = 0;
-            string lpSystemName = null;
+            // An empty name means the local system, as null does; Mono cannot pass a null VBByRefStr.
+            string lpSystemName = "";
             LUID testValue = new LUID();
             string xprivName = PrivName;
             if (!LookupPrivilegeValue(ref lpSystemName, ref xprivName, ref testValue))
