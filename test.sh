@@ -5,7 +5,11 @@ cd "$(dirname "$0")"
 dotnet build SelraRex.Tests/SelraRex.Tests.csproj -nologo -v q
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 set +e
-MONO_IOMAP=all xvfb-run -a mono "$runner" SelraRex.Tests/bin/Debug/net48/SelraRex.Tests.dll -noshadow "$@" | tee /tmp/xunit-summary.txt
+# The tests get a machine certificate store of their own (a private mount namespace).
+store=$(mktemp -d)
+mkdir -p /usr/share/.mono
+MONO_IOMAP=all unshare -m bash -c 'mount --bind "$0" /usr/share/.mono && exec xvfb-run -a mono "$@"' "$store" \
+  "$runner" SelraRex.Tests/bin/Debug/net48/SelraRex.Tests.dll -noshadow "$@" | tee /tmp/xunit-summary.txt
 rc=${PIPESTATUS[0]}
 set -e
 # The closing line in the plain form: "N passed, N failed".

@@ -18,7 +18,10 @@ namespace SelraRex.Tests
         public string Dir => Path.Combine(Root, "m");
         public string Share => Path.Combine(Root, "share");
         public string Log => File.ReadAllText(Path.Combine(Dir, "Temp", "SOLMEREN-Inventory.Log"));
-        public string ComputerName = "STANDIN-PC";
+        public string ComputerName = "PC" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
+        public static readonly string Servers = Environment.GetEnvironmentVariable("STANDIN_SERVERS") ?? "/tmp/standin-servers";
+        public const string DP_Registry = "[HKEY_LOCAL_MACHINE\\SOFTWARE\\SOLMEREN-Deploy]\r\n[HKEY_LOCAL_MACHINE\\SOFTWARE\\Wow6432Node\\SOLMEREN-Deploy]\r\n";
+        public const string DP_Ini = "[Deploy-Product-Information]\r\nSOLMEREN-DP=http://127.0.0.1\r\n";
 
         public Machine(string registry = "", string systemIni = "[Deploy-Product-Information]\r\n")
         {
@@ -29,6 +32,8 @@ namespace SelraRex.Tests
         }
 
         public string File_In(string relative) => Path.Combine(Dir, relative);
+        public string Status_Dir => File_In("Temp/SOLMEREN-Deploy/Status/" + ComputerName);
+        public string DP_Posted(string page) => File.ReadAllText(Path.Combine(Servers, "dp", ComputerName, page + ".json"));
 
         public int Run(string program, params string[] args)
         {

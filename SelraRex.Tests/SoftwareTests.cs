@@ -8,9 +8,9 @@ namespace SelraRex.Tests
     {
         const string Uninstall = @"\Microsoft\Windows\CurrentVersion\Uninstall\";
 
-        static Machine Software_Machine(string systemIni = "[Deploy-Product-Information]\r\n")
+        internal static Machine Software_Machine(string systemIni = "[Deploy-Product-Information]\r\n", string registry = "")
         {
-            var m = new Machine(
+            var m = new Machine(registry +
                 @"[HKEY_LOCAL_MACHINE\SOFTWARE" + Uninstall + @"{12345678-ABCD-EF01-2345-6789ABCDEF01}]
 ""DisplayName""=""Zeta Tool""
 ""Publisher""=""Zeta & Sons""
@@ -33,12 +33,14 @@ namespace SelraRex.Tests
 ""DisplayName""=""Bob App""
 ", systemIni);
             Directory.CreateDirectory(m.File_In("C:/Users/alice"));
+            File.WriteAllText(m.File_In("wmi.txt"), "[Win32_OptionalFeature]\r\nName=TelnetClient\r\nCaption=Telnet Client\r\nInstallState=1\r\n"
+                + "[Win32_OptionalFeature]\r\nName=SMB1Protocol\r\nCaption=SMB 1.0\r\nInstallState=2\r\n");
             File.WriteAllText(m.File_In("C:/Users/alice/NTUser.Dat"), "[SOFTWARE" + Uninstall + "AliceApp]\r\n\"DisplayName\"=\"Alice App\"\r\n");
             return m;
         }
 
         static string Inventory(Machine m) =>
-            File.ReadAllText(m.File_In("Temp/SOLMEREN-Deploy/Status/" + m.ComputerName + "/Inventory/SoftWare/SW_Inventory.Ini"));
+            File.ReadAllText(Path.Combine(m.Status_Dir, "Inventory/SoftWare/SW_Inventory.Ini"));
 
         [Fact]
         public void SW_writes_the_inventory_of_both_views_users_and_updates()
@@ -60,6 +62,22 @@ namespace SelraRex.Tests
             Assert.Contains("[Zeta Tool]\r\nDisplayName=Zeta Tool\r\nPublisher=Zeta & Sons\r\nDisplayVersion=2.1\r\nProductCode={12345678-ABCD-EF01-2345-6789ABCDEF01}\r\nLocalInstallSource=C:\\Windows\\Installer\\zeta.msi\r\n", ini);
             Assert.Contains("[U_1]\r\nParentName=Zeta Tool\r\nDisplayName=Update for Zeta\r\n", ini);
             Assert.DoesNotContain("Hidden Part", ini);
+        }
+
+        [Fact]
+        public void SW_without_database_delivers_to_the_deploy_point_and_puts_the_file()
+        {
+            var m = Software_Machine(Machine.DP_Ini, Machine.DP_Registry);
+            m.Run("SelraRex", m.Share, "/USERAFFINITY");
+            Assert.Equal(0, m.Run("SelraRex", m.Share, "/SW"));
+            string posted = m.DP_Posted("INV_SW");
+            Assert.Contains("Zeta Tool", posted);
+            Assert.Contains("xFABC1 Sons", posted);
+            Assert.Contains("TelnetClient", posted);
+            Assert.Contains("SMB1Protocol", posted);
+            string stored = Path.Combine(Machine.Servers, "dp/files/status", m.ComputerName, "Inventory/SoftWare/SW_Inventory.Ini");
+            Assert.Contains("[Bob App]", File.ReadAllText(stored));
+            Assert.Empty(Directory.GetFiles(Path.Combine(m.Status_Dir, "Inventory/SoftWare")));
         }
 
         [Fact]

@@ -22,9 +22,23 @@ export ProgramFiles="$SystemDrive/Program Files (x86)"
 export TMPDIR="$m/Temp" HOME="$m/Users/$Computername" XDG_CONFIG_HOME="$m/Users/$Computername/.config"
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$m/mono-registry"
 mkdir -p "$TMPDIR" "$HOME" "$WINDIR" "$m/machine-certs" "$MONO_REGISTRY_PATH"
-[ -f "$m/hosts" ] || printf '127.0.0.1 localhost\n' > "$m/hosts"
+printf '127.0.0.1 localhost deploy-cloud.example certs.example\n' > "$m/hosts"
+
+# The stand-in servers (stubs/servers.py), started when they are not running yet.
+export STANDIN_SERVERS=${STANDIN_SERVERS:-/tmp/standin-servers}
+up() { (exec 3<>/dev/tcp/127.0.0.1/80) 2>/dev/null; }
+if ! up; then
+  mkdir -p "$STANDIN_SERVERS"
+  setsid /usr/bin/python3 "$here/servers.py" >>"$STANDIN_SERVERS/servers.log" 2>&1 </dev/null &
+  for _ in $(seq 100); do up && break; sleep 0.1; done
+fi
+# Mono trusts the stand-in's root CA, which signs the HTTPS certificate.
+root="$STANDIN_SERVERS/ca/SOLMEREN-Standin-Root.pem"
+trust="$XDG_CONFIG_HOME/.mono/new-certs/Trust"
+mkdir -p "$trust"
+cp "$root" "$trust/$(openssl x509 -hash -noout -in "$root").0"
 exec unshare -m -u bash -c '
-  hostname "$Computername"
+  hostname "$Computername"; domainname ""
   mount --bind "$WINDOWS_STANDIN/machine-certs" /usr/share/.mono
   mount --bind "$WINDOWS_STANDIN/hosts" /etc/hosts
   exe=$1; shift

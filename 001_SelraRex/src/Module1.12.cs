@@ -1,4 +1,5 @@
 using System;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
 namespace SelraRex
@@ -33,7 +34,8 @@ namespace SelraRex
         {
             X509Store Store = new X509Store(Name, StoreLocation.LocalMachine);
             Store.Open(OpenFlags.ReadOnly);
-            X509Certificate2Collection Certs = Store.Certificates;
+            // A copy: closing the store empties its own collection.
+            X509Certificate2Collection Certs = new X509Certificate2Collection(Store.Certificates);
             Store.Close();
             return Certs;
         }
@@ -98,6 +100,44 @@ namespace SelraRex
                 }
             }
             Store.Close();
+        }
+
+        /// <summary>
+        /// Under Mono a store keeps no private key with the certificate it is given: the key is
+        /// written to the machine key container that the store reads back for that certificate,
+        /// named by the hex of the signature hash of the certificate's to-be-signed part.
+        /// </summary>
+        private static void Keep_Private_Key(X509Certificate2 Cert)
+        {
+            if (Type.GetType("Mono.Runtime") == null || !(Cert.PrivateKey is RSA Key))
+                return;
+            byte[] Raw = Cert.RawData;
+            int Start = Der_Header_Length(Raw, 0);
+            int Length = Der_Header_Length(Raw, Start) + Der_Content_Length(Raw, Start);
+            HashAlgorithm Hash = HashAlgorithm.Create(Cert.SignatureAlgorithm.FriendlyName.Replace("RSA", "").ToUpper());
+            CspParameters Container = new CspParameters();
+            Container.KeyContainerName = BitConverter.ToString(Hash.ComputeHash(Raw, Start, Length)).Replace("-", "");
+            Container.Flags = CspProviderFlags.UseMachineKeyStore;
+            using (RSACryptoServiceProvider Csp = new RSACryptoServiceProvider(Container))
+            {
+                Csp.ImportParameters(Key.ExportParameters(true));
+                Csp.PersistKeyInCsp = true;
+            }
+        }
+
+        private static int Der_Header_Length(byte[] Der, int At)
+        {
+            return (Der[At + 1] & 0x80) == 0 ? 2 : 2 + (Der[At + 1] & 0x7F);
+        }
+
+        private static int Der_Content_Length(byte[] Der, int At)
+        {
+            if ((Der[At + 1] & 0x80) == 0)
+                return Der[At + 1];
+            int Length = 0;
+            for (int i = 0; i < (Der[At + 1] & 0x7F); i++)
+                Length = (Length << 8) | Der[At + 2 + i];
+            return Length;
         }
     }
 }

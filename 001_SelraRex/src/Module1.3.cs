@@ -55,8 +55,7 @@ namespace SelraRex
 							data2 = reader.ReadBytes(1000000);
 							reader.Close();
 						}
-						X509Certificate2 ClientCert = new X509Certificate2();
-						ClientCert.Import(data2);
+						X509Certificate2 ClientCert = new X509Certificate2(data2);
 						X509Store CertStore = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
 						CertStore.Open(OpenFlags.ReadWrite);
 						try
@@ -144,13 +143,13 @@ namespace SelraRex
 							data2 = reader.ReadBytes(1000000);
 							reader.Close();
 						}
-						X509Certificate2 ClientCert = new X509Certificate2();
-						ClientCert.Import(data2, guid.ToString(), X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
+						X509Certificate2 ClientCert = new X509Certificate2(data2, guid.ToString(), X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
 						X509Store CertStore = new X509Store(StoreName.My, StoreLocation.LocalMachine);
 						CertStore.Open(OpenFlags.ReadWrite);
 						try
 						{
 							CertStore.Add(ClientCert);
+							Keep_Private_Key(ClientCert);
 							Module1.Log("Import client certificate OK");
 							success = true;
 						}

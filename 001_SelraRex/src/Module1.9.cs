@@ -121,6 +121,7 @@ namespace SelraRex
             try
             {
                 Log("Starting SOLMEREN-Inventory 9.3");
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = AcceptAllCertifications;
                 // System_Rec is reset to empty values so that logging and schedule code see no
                 // leftover data; each inventory case below creates a new record anyway.
                 System_Rec.ChassisType = "";
@@ -446,7 +447,7 @@ namespace SelraRex
                                     }
                                     else if (DP_URL != "")
                                     {
-                                        DP_WU(DP_URL, The_Client_Certificate_DP, WU_Structure_Array);
+                                        DP_WU(DP_URL + "/INV_WU.aspx", The_Client_Certificate_DP, WU_Structure_Array);
                                     }
                                 }
                                 catch (Exception ex)
@@ -494,7 +495,7 @@ namespace SelraRex
                                         }
                                         else if (DP_URL != "")
                                         {
-                                            DP_TASKS(DP_URL, The_Client_Certificate_DP, TaskAction_Rec_Array);
+                                            DP_TASKS(DP_URL + "/INV_TASKS.aspx", The_Client_Certificate_DP, TaskAction_Rec_Array);
                                         }
                                     }
                                     else
@@ -548,7 +549,7 @@ namespace SelraRex
                                     else if (DP_URL != "")
                                     {
                                         ShowFeatureInfo();
-                                        SendSoftwareInventory(DP_URL, The_Client_Certificate_DP, SW_Rec_Array, Feature_Rec_Array);
+                                        SendSoftwareInventory(DP_URL + "/INV_SW.aspx", The_Client_Certificate_DP, SW_Rec_Array, Feature_Rec_Array);
                                         var Dir = new System.IO.DirectoryInfo(System.IO.Path.GetTempPath() + @"SOLMEREN-Deploy\Status\" + SystemName + @"\Inventory\SoftWare");
                                         // Each file is deleted only after it has been put on the
                                         // share; if DP_File_Put throws, the loop stops and the
