@@ -33,7 +33,16 @@ namespace SelraRex.Tests
 
         public string File_In(string relative) => Path.Combine(Dir, relative);
         public string Status_Dir => File_In("Temp/SOLMEREN-Deploy/Status/" + ComputerName);
-        public string DP_Posted(string page) => File.ReadAllText(Path.Combine(Servers, "dp", ComputerName, page + ".json"));
+        public string DP_Posted(string page) => File.ReadAllText(Path.Combine(Servers, "dp", ComputerName, page.ToLower() + ".json"));
+        public string Cloud_Posted(string tenant, string page) => File.ReadAllText(Path.Combine(Servers, "cloud", tenant, ComputerName, page.ToLower() + ".json"));
+
+        /// <summary>A tenant the cloud stand-in knows, new for each test.</summary>
+        public static string New_Tenant()
+        {
+            string tenant = Guid.NewGuid().ToString().ToUpper();
+            Directory.CreateDirectory(Path.Combine(Servers, "cloud", tenant));
+            return tenant;
+        }
 
         public int Run(string program, params string[] args)
         {

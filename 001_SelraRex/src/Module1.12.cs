@@ -91,7 +91,7 @@ namespace SelraRex
         {
             X509Store Store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             Store.Open(OpenFlags.ReadWrite);
-            foreach (X509Certificate2 Cert in Store.Certificates)
+            foreach (X509Certificate2 Cert in new X509Certificate2Collection(Store.Certificates))
             {
                 if (!string.IsNullOrEmpty(Issuer_Tenant(Cert.Issuer)))
                 {

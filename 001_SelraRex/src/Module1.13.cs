@@ -5,8 +5,6 @@ namespace SelraRex
 {
     public static partial class Module1
     {
-        public static bool Cloud_CertReq() => throw new NotImplementedException("issue 5");
-        public static string DP_PING(string The_Url, X509Certificate2 The_Cert) => throw new NotImplementedException("issue 5");
         public static void ShowBaseboardInfo() => throw new NotImplementedException("issue 6");
         public static void ShowDiskDriveInfo() => throw new NotImplementedException("issue 6");
         public static void ShowPhysicalMemoryInfo() => throw new NotImplementedException("issue 6");
