@@ -26,7 +26,7 @@ namespace SelraRex.Tests
         }
 
         /// <summary>A certificate with its key, made here for the cases the stand-in does not issue.</summary>
-        static X509Certificate2 Made(string issuer, string subject, int fromDays, int toDays)
+        internal static X509Certificate2 Made(string issuer, string subject, int fromDays, int toDays)
         {
             const string code = @"import sys,datetime,base64
 from cryptography import x509

@@ -56,6 +56,8 @@ namespace SelraRex.Tests
             {
                 Output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
                 p.WaitForExit();
+                if (p.ExitCode != 0)
+                    Console.WriteLine(Output);
                 return p.ExitCode;
             }
         }
