@@ -48,11 +48,11 @@ sys.stdout.write(base64.b64encode(pkcs12.serialize_key_and_certificates(None,k,c
 
         static void Install(StoreName name, X509Certificate2 cert)
         {
+            typeof(Module1).GetMethod("Keep_Private_Key", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { cert });
             var store = new X509Store(name, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadWrite);
             store.Add(cert);
             store.Close();
-            typeof(Module1).GetMethod("Keep_Private_Key", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { cert });
         }
 
         [Fact]

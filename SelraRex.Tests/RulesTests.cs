@@ -29,6 +29,21 @@ namespace SelraRex.Tests
         }
 
         [Fact]
+        public void Network_adapter_flags_other_than_1_are_stored_as_0()
+        {
+            var adapter = new Module1.NetworkAdapters_Type
+            {
+                IP_Enabled = 'Y', IP_Gateway_Cost_Metric = "METRIC", DHCP_Enabled = 'Y', DHCP_Server = "DHCPSRV",
+                DNS_DomainSuffixSearchOrder = "SUFFIX", DNS_Enabled_For_WINS = '1', DNS_Enabled_Domain_Registration = 'T',
+                WINS_Enable_LMHosts = '1', WINS_Primary = "WINS1", Database_Path = "DBPATH", Tcp_Window_Size = "64240",
+            };
+            string insert = Module1.DB_SQL_NetworkAdapters(adapter)[1];
+            Assert.Contains("'METRIC','0','DHCPSRV'", insert);
+            Assert.Contains("'SUFFIX','1','0','0','1','WINS1'", insert);
+            Assert.Contains("'DBPATH','0','64240'", insert);
+        }
+
+        [Fact]
         public void StructToXML_encodes_string_fields_of_records_and_nested_arrays()
         {
             object sw = new[] { new Module1.SW_Rec_Type { DisplayName = "A&B <x>", Publisher = "O'Neil \"Q\"" } };

@@ -105,7 +105,8 @@ namespace SelraRex
         /// <summary>
         /// Under Mono a store keeps no private key with the certificate it is given: the key is
         /// written to the machine key container that the store reads back for that certificate,
-        /// named by the hex of the signature hash of the certificate's to-be-signed part.
+        /// named by the hex of the signature hash of the certificate's to-be-signed part. It is
+        /// written before the certificate is added, so that no reading of the store misses it.
         /// </summary>
         private static void Keep_Private_Key(X509Certificate2 Cert)
         {

@@ -148,8 +148,8 @@ namespace SelraRex
 						CertStore.Open(OpenFlags.ReadWrite);
 						try
 						{
-							CertStore.Add(ClientCert);
 							Keep_Private_Key(ClientCert);
+							CertStore.Add(ClientCert);
 							Module1.Log("Import client certificate OK");
 							success = true;
 						}

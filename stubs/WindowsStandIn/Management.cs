@@ -13,6 +13,13 @@ namespace System.Management
     {
         internal Block Data;
         public object this[string propertyName] => Data.Values.TryGetValue(propertyName, out var v) ? v : null;
+        public IEnumerable<PropertyData> Properties => Data.Values.Select(p => new PropertyData { Name = p.Key, Value = p.Value });
+    }
+
+    public class PropertyData
+    {
+        public string Name { get; internal set; }
+        public object Value { get; internal set; }
     }
 
     public class ManagementObject : ManagementBaseObject { }
