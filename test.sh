@@ -9,7 +9,7 @@ set +e
 store=$(mktemp -d)
 mkdir -p /usr/share/.mono
 MONO_IOMAP=all unshare -m bash -c 'mount --bind "$0" /usr/share/.mono && exec xvfb-run -a mono "$@"' "$store" \
-  "$runner" SelraRex.Tests/bin/Debug/net48/SelraRex.Tests.dll -noshadow "$@" | tee /tmp/xunit-summary.txt
+  "$runner" SelraRex.Tests/bin/Debug/net48/SelraRex.Tests.dll -noshadow -appdomains denied "$@" | tee /tmp/xunit-summary.txt
 rc=${PIPESTATUS[0]}
 set -e
 # The closing line in the plain form: "N passed, N failed".

@@ -13,20 +13,21 @@ namespace SelraRex.Tests
         static void Set(string field, object value) =>
             typeof(Module1).GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).SetValue(null, value);
 
-        static X509Certificate2 Enrolled(string x500)
+        static X509Certificate2 Enrolled(string x500) => new X509Certificate2(Enrolled_Pfx(x500), "pw", X509KeyStorageFlags.Exportable);
+
+        static byte[] Enrolled_Pfx(string x500)
         {
             // The program's own calls leave their responses open; in one process they must not queue.
             ServicePointManager.DefaultConnectionLimit = 100;
             using (var web = new WebClient())
             {
                 web.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                byte[] pfx = web.UploadData("http://127.0.0.1/enroll/CERTREQ.aspx", System.Text.Encoding.ASCII.GetBytes("X500Name=" + x500 + "&PassWord=pw"));
-                return new X509Certificate2(pfx, "pw", X509KeyStorageFlags.Exportable);
+                return web.UploadData("http://127.0.0.1/enroll/CERTREQ.aspx", System.Text.Encoding.ASCII.GetBytes("X500Name=" + x500 + "&PassWord=pw"));
             }
         }
 
-        /// <summary>A certificate with its key, made here for the cases the stand-in does not issue.</summary>
-        internal static X509Certificate2 Made(string issuer, string subject, int fromDays, int toDays)
+        /// <summary>A certificate with its key (a PFX, password "pw"), made here for the cases the stand-in does not issue.</summary>
+        internal static byte[] Made(string issuer, string subject, int fromDays, int toDays)
         {
             const string code = @"import sys,datetime,base64
 from cryptography import x509
@@ -43,12 +44,13 @@ sys.stdout.write(base64.b64encode(pkcs12.serialize_key_and_certificates(None,k,c
             var start = new ProcessStartInfo("/usr/bin/python3", "-c \"" + code.Replace("\"", "\\\"") + "\" \"" + issuer + "\" \"" + subject + "\" " + fromDays + " " + toDays)
             { UseShellExecute = false, RedirectStandardOutput = true };
             using (var p = Process.Start(start))
-                return new X509Certificate2(Convert.FromBase64String(p.StandardOutput.ReadToEnd()), "pw", X509KeyStorageFlags.Exportable);
+                return Convert.FromBase64String(p.StandardOutput.ReadToEnd());
         }
 
-        static void Install(StoreName name, X509Certificate2 cert)
+        static void Install(StoreName name, byte[] pfx)
         {
-            typeof(Module1).GetMethod("Keep_Private_Key", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { cert });
+            var cert = new X509Certificate2(pfx, "pw");
+            typeof(Module1).GetMethod("Keep_Private_Key", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { cert, pfx, "pw" });
             var store = new X509Store(name, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadWrite);
             store.Add(cert);
@@ -110,7 +112,7 @@ sys.stdout.write(base64.b64encode(pkcs12.serialize_key_and_certificates(None,k,c
             store.Add(noKey);
             store.Close();
             Assert.False(Module1.DP_Client_Cert_IsValid());
-            Install(StoreName.My, Enrolled("CN=TESTPC"));
+            Install(StoreName.My, Enrolled_Pfx("CN=TESTPC"));
             Assert.True(Module1.DP_Client_Cert_IsValid());
 
             Assert.False(Module1.DP_CA_Cert_IsValid());

@@ -66,7 +66,7 @@ namespace SelraRex.Tests
 
         static string FindTop()
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            string dir = Path.GetDirectoryName(typeof(Machine).Assembly.Location);
             while (!File.Exists(Path.Combine(dir, "stubs", "start.sh")))
                 dir = Path.GetDirectoryName(dir);
             return dir;

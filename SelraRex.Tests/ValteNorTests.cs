@@ -31,7 +31,7 @@ namespace SelraRex.Tests
         {
             var m = new Machine();
             string userMy = m.File_In("Users/" + m.ComputerName + "/.config/.mono/certs/My");
-            Put(userMy, DeployPointTests.Made("SOLMEREN-Deploy-OLD", "old user", -1, 10));
+            Put(userMy, new X509Certificate2(DeployPointTests.Made("SOLMEREN-Deploy-OLD", "old user", -1, 10), "pw"));
             File.Delete(LogFile);
 
             Assert.Equal(0, m.Run("ValteNor", Guid.NewGuid().ToString(), Guid.NewGuid().ToString(), "corp.example", "a@corp.example"));

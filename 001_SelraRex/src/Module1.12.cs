@@ -1,6 +1,7 @@
 using System;
-using System.Security.Cryptography;
+using System.IO;
 using System.Security.Cryptography.X509Certificates;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace SelraRex
 {
@@ -42,8 +43,9 @@ namespace SelraRex
 
         public static bool DP_Client_Cert_IsValid()
         {
-            foreach (X509Certificate2 Cert in Machine_Certs(StoreName.My))
+            foreach (X509Certificate2 Stored in Machine_Certs(StoreName.My))
             {
+                X509Certificate2 Cert = With_Kept_Key(Stored);
                 if (Cert.HasPrivateKey && Cert_InValidity(Cert) && Issuer_Tenant(Cert.Issuer) == "" && Same_Name(Cert.Subject, X500Name))
                 {
                     The_Client_Certificate_DP = Cert;
@@ -65,8 +67,9 @@ namespace SelraRex
 
         public static bool Cloud_Client_Cert_IsValid()
         {
-            foreach (X509Certificate2 Cert in Machine_Certs(StoreName.My))
+            foreach (X509Certificate2 Stored in Machine_Certs(StoreName.My))
             {
+                X509Certificate2 Cert = With_Kept_Key(Stored);
                 if (Cert.HasPrivateKey && Cert_InValidity(Cert) && Tenant_ID != "" && Issuer_Tenant(Cert.Issuer) == Tenant_ID.ToUpper())
                 {
                     The_Client_Certificate_Cloud = Cert;
@@ -103,42 +106,28 @@ namespace SelraRex
         }
 
         /// <summary>
-        /// Under Mono a store keeps no private key with the certificate it is given: the key is
-        /// written to the machine key container that the store reads back for that certificate,
-        /// named by the hex of the signature hash of the certificate's to-be-signed part. It is
-        /// written before the certificate is added, so that no reading of the store misses it.
+        /// Under Mono a store keeps no private key with the certificate it is given, and a key
+        /// exported again does not always come back: the PFX as it was received is kept beside
+        /// the machine store, by the certificate's thumbprint, and taken from there when the
+        /// store's copy has no key.
         /// </summary>
-        private static void Keep_Private_Key(X509Certificate2 Cert)
+        private static void Keep_Private_Key(X509Certificate2 Cert, byte[] Pfx, string PassWord)
         {
-            if (Type.GetType("Mono.Runtime") == null || !(Cert.PrivateKey is RSA Key))
+            if (Type.GetType("Mono.Runtime") == null)
                 return;
-            byte[] Raw = Cert.RawData;
-            int Start = Der_Header_Length(Raw, 0);
-            int Length = Der_Header_Length(Raw, Start) + Der_Content_Length(Raw, Start);
-            HashAlgorithm Hash = HashAlgorithm.Create(Cert.SignatureAlgorithm.FriendlyName.Replace("RSA", "").ToUpper());
-            CspParameters Container = new CspParameters();
-            Container.KeyContainerName = BitConverter.ToString(Hash.ComputeHash(Raw, Start, Length)).Replace("-", "");
-            Container.Flags = CspProviderFlags.UseMachineKeyStore;
-            using (RSACryptoServiceProvider Csp = new RSACryptoServiceProvider(Container))
-            {
-                Csp.ImportParameters(Key.ExportParameters(true));
-                Csp.PersistKeyInCsp = true;
-            }
+            Directory.CreateDirectory(Kept_Keys);
+            File.WriteAllBytes(Path.Combine(Kept_Keys, Cert.Thumbprint + ".pfx"), Pfx);
+            File.WriteAllText(Path.Combine(Kept_Keys, Cert.Thumbprint + ".pw"), PassWord);
         }
 
-        private static int Der_Header_Length(byte[] Der, int At)
+        private static X509Certificate2 With_Kept_Key(X509Certificate2 Cert)
         {
-            return (Der[At + 1] & 0x80) == 0 ? 2 : 2 + (Der[At + 1] & 0x7F);
+            string Kept = Path.Combine(Kept_Keys, Cert.Thumbprint);
+            if (Type.GetType("Mono.Runtime") == null || Cert.HasPrivateKey || !File.Exists(Kept + ".pfx"))
+                return Cert;
+            return new X509Certificate2(File.ReadAllBytes(Kept + ".pfx"), File.ReadAllText(Kept + ".pw"), X509KeyStorageFlags.MachineKeySet);
         }
 
-        private static int Der_Content_Length(byte[] Der, int At)
-        {
-            if ((Der[At + 1] & 0x80) == 0)
-                return Der[At + 1];
-            int Length = 0;
-            for (int i = 0; i < (Der[At + 1] & 0x7F); i++)
-                Length = (Length << 8) | Der[At + 2 + i];
-            return Length;
-        }
+        private static readonly string Kept_Keys = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ".mono", "kept-keys");
     }
 }

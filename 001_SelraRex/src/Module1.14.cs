@@ -32,7 +32,7 @@ namespace SelraRex
                     using (BinaryReader reader = new BinaryReader(response.GetResponseStream()))
                         data = reader.ReadBytes(1000000);
                     X509Certificate2 ClientCert = new X509Certificate2(data, PassWord, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
-                    Keep_Private_Key(ClientCert);
+                    Keep_Private_Key(ClientCert, data, PassWord);
                     X509Store CertStore = new X509Store(StoreName.My, StoreLocation.LocalMachine);
                     CertStore.Open(OpenFlags.ReadWrite);
                     CertStore.Add(ClientCert);

@@ -148,7 +148,7 @@ namespace SelraRex
 						CertStore.Open(OpenFlags.ReadWrite);
 						try
 						{
-							Keep_Private_Key(ClientCert);
+							Keep_Private_Key(ClientCert, data2, guid.ToString());
 							CertStore.Add(ClientCert);
 							Module1.Log("Import client certificate OK");
 							success = true;
