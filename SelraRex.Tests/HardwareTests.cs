@@ -21,6 +21,7 @@ CSDVersion=
 SerialNumber=00330-80000-00000-AA123
 [Win32_ComputerSystemProduct]
 Version=1.2
+UUID=4C4C4544-0000
 [Win32_Processor]
 Name=Core i5 A
 Manufacturer=GenuineIntel
