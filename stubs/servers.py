@@ -256,8 +256,8 @@ class Handler(http.server.BaseHTTPRequestHandler):
 
     def do_POST(self):
         body = self.rfile.read(int(self.headers.get("Content-Length", 0)))
-        page = urllib.parse.urlparse(self.path.replace("\\", "/")).path
-        page = re.sub("/+", "/", urllib.parse.unquote(page))
+        page = urllib.parse.unquote(urllib.parse.urlparse(self.path).path).replace("\\", "/")
+        page = re.sub("/+", "/", page)
         try:
             if self.server.server_address[1] == 443:
                 host = (self.headers.get("Host") or "").split(":")[0].lower()
