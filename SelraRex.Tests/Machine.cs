@@ -32,6 +32,28 @@ namespace SelraRex.Tests
         }
 
         public string File_In(string relative) => Path.Combine(Dir, relative);
+
+        /// <summary>System.Ini naming the deploy point and a database of this machine's own on the SQL Server stand-in.</summary>
+        public string DB_Ini(string password = "Standin-Pa55")
+        {
+            using (var des = new System.Security.Cryptography.TripleDESCryptoServiceProvider { Mode = System.Security.Cryptography.CipherMode.ECB })
+            {
+                des.Key = System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.ASCII.GetBytes("<TRIPLE_DES_KEY>"));
+                byte[] plain = System.Text.Encoding.ASCII.GetBytes(password);
+                string stored = Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
+                return DP_Ini + "SQL_Instance=127.0.0.1,14330\r\nSQL_DB=Inv" + ComputerName + "\r\nSQL_Authentication=SQL\r\nSQL_UserName=SOLMEREN-Deploy\r\nSQL_Password=" + stored + "\r\n";
+            }
+        }
+
+        /// <summary>Rows of this machine's database, "|"-joined, one a line (read with Python's sqlite3).</summary>
+        public string Query(string sql)
+        {
+            string db = Path.Combine(Servers, "sql", "Inv" + ComputerName + ".sqlite");
+            var start = new ProcessStartInfo("/usr/bin/python3", "-c \"import sqlite3,sys; c=sqlite3.connect(sys.argv[1]); rows=c.execute(sys.argv[2]).fetchall(); c.commit(); [print('|'.join('' if v is None else str(v) for v in r)) for r in rows]\" \"" + db + "\" \"" + sql + "\"")
+            { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var p = Process.Start(start))
+                return p.StandardOutput.ReadToEnd();
+        }
         public string Status_Dir => File_In("Temp/SOLMEREN-Deploy/Status/" + ComputerName);
         public string DP_Posted(string page) => File.ReadAllText(Path.Combine(Servers, "dp", ComputerName, page.ToLower() + ".json"));
         public string Cloud_Posted(string tenant, string page) => File.ReadAllText(Path.Combine(Servers, "cloud", tenant, ComputerName, page.ToLower() + ".json"));

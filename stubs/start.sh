@@ -24,13 +24,17 @@ export MONO_IOMAP=all MONO_REGISTRY_PATH="$m/mono-registry"
 mkdir -p "$TMPDIR" "$HOME" "$WINDIR" "$m/machine-certs" "$MONO_REGISTRY_PATH"
 printf '127.0.0.1 localhost deploy-cloud.example certs.example\n' > "$m/hosts"
 
-# The stand-in servers (stubs/servers.py), started when they are not running yet.
+# The stand-in servers (stubs/servers.py, stubs/sqlserver.py), started when they are not running yet.
 export STANDIN_SERVERS=${STANDIN_SERVERS:-/tmp/standin-servers}
 up() { (exec 3<>/dev/tcp/127.0.0.1/80) 2>/dev/null; }
 if ! up; then
   mkdir -p "$STANDIN_SERVERS"
   setsid /usr/bin/python3 "$here/servers.py" >>"$STANDIN_SERVERS/servers.log" 2>&1 </dev/null &
   for _ in $(seq 100); do up && break; sleep 0.1; done
+fi
+if ! (exec 3<>/dev/tcp/127.0.0.1/14330) 2>/dev/null; then
+  setsid /usr/bin/python3 "$here/sqlserver.py" >>"$STANDIN_SERVERS/sqlserver.log" 2>&1 </dev/null &
+  for _ in $(seq 100); do (exec 3<>/dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 0.1; done
 fi
 # Mono trusts the stand-in's root CA, which signs the HTTPS certificate.
 root="$STANDIN_SERVERS/ca/SOLMEREN-Standin-Root.pem"

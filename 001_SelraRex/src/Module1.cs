@@ -440,7 +440,8 @@ namespace SelraRex
             string AD_Description = "";
             try
             {
-                SQLcmd.CommandText = "SELECT AD_Description FROM [Systems] WHERE System_Name=@SystemName";
+                SQLcmd.Transaction = SQL_Transaction;
+                SQLcmd.CommandText = "SELECT AD_Description FROM [Systems] WHERE SystemName=@SystemName";
                 SQLcmd.Parameters.AddWithValue("@SystemName", SystemName ?? "");
                 SqlDataReader Datareader = SQLcmd.ExecuteReader();
                 while (Datareader.Read())
