@@ -80,5 +80,31 @@ namespace SelraRex.Tests
             Assert.Equal("1\n", m.Query("SELECT COUNT(*) FROM Software WHERE DisplayName = 'Zeta Tool'"));
             Assert.Equal("1\n", m.Query("SELECT COUNT(*) FROM Manufacturers WHERE Manufacturer_Name = 'Contoso'"));
         }
+    
+        [Fact]
+        public void WSUS_TASKS_and_SYSTEMAFFINITY_rows_are_replaced_or_refreshed_on_a_second_run()
+        {
+            var m = Database_Machine(@"[Win32_UserProfile]
+SID=S-1-5-21-1-1001
+LocalPath=C:\Users\alice
+[Win32_UserProfile]
+SID=S-1-5-21-1-1002
+LocalPath=C:\Users\bob
+");
+            File.WriteAllText(m.File_In("updates.txt"), WsusTests.Updates);
+            Directory.CreateDirectory(m.File_In("C:/Program Files (x86)/SOLMEREN-Deploy/Temp"));
+            File.WriteAllText(m.File_In("C:/Program Files (x86)/SOLMEREN-Deploy/Temp/System_Actions.Txt"), TasksAffinityScheduleTests.Actions);
+            for (int run = 0; run < 2; run++)
+            {
+                Assert.Equal(0, m.Run("SelraRex", m.Share, "/WSUS", "/TASKS", "/SYSTEMAFFINITY"));
+                Assert.Equal("Managed Update D|True|1|0\nSecurity Update A|True|0|1\n",
+                    m.Query("SELECT w.Title, s.IsInstalled, s.IsManagedServer, s.IsWindowsUpdate FROM Systems_WU s JOIN WU w ON w.WU_ID = s.WU_ID WHERE s.IsInstalled = 'True' ORDER BY 1"));
+                Assert.Equal("4\n", m.Query("SELECT COUNT(*) FROM Systems_WU"));
+                Assert.Equal("Install|MS Update Server\nUnInstall|MS Update Server\n", m.Query("SELECT OperationText, ServerTypeText FROM WU_History ORDER BY ActionTime"));
+                Assert.Equal("Office|Word|08:15:30|08:20:00\nPrinter|Driver|09:00:00|09:01:00\n",
+                    m.Query("SELECT t.Name, a.ItemName, a.StartTime, a.EndTime FROM Systems_TaskActions a JOIN Tasks t ON t.Tasks_ID = a.Tasks_ID ORDER BY 1"));
+                Assert.Equal("alice|1\nbob|1\n", m.Query("SELECT u.UserName, COUNT(*) FROM Users u JOIN Systems_Users s ON s.Users_ID = u.Users_ID GROUP BY u.UserName ORDER BY 1"));
+            }
+        }
     }
 }

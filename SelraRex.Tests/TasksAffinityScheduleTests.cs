@@ -6,7 +6,7 @@ namespace SelraRex.Tests
 {
     public class TasksAffinityScheduleTests
     {
-        const string Actions = @"Task Name   : Office
+        internal const string Actions = @"Task Name   : Office
 Task Descr  : Office suite
 Item Name   : Word
 Item Descr  : Word processor

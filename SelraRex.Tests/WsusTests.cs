@@ -6,7 +6,7 @@ namespace SelraRex.Tests
 {
     public class WsusTests
     {
-        const string Updates = @"
+        internal const string Updates = @"
 [Update]
 Source=ssWindowsUpdate
 UpdateID=aaaa-1
