@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # START COMMAND for the stand-in host: stubs/start.sh SelraRex|ValteNor [arguments...]
 # Sets the Windows environment of the stand-in machine in $WINDOWS_STANDIN (default ./standin),
-# gives the run its own machine certificate store and hosts file (a private mount namespace),
+# gives the run its own machine certificate store, hosts file and host name (private namespaces),
 # and runs the program under Xvfb with Mono.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
@@ -21,21 +21,20 @@ export WINDIR=${WINDIR:-$SystemDrive/Windows}
 export ProgramFiles="$SystemDrive/Program Files (x86)"
 export TMPDIR="$m/Temp" HOME="$m/Users/$Computername" XDG_CONFIG_HOME="$m/Users/$Computername/.config"
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$m/mono-registry"
-mkdir -p "$TMPDIR" "$HOME" "$WINDIR" "$m/machine-certs" "$MONO_REGISTRY_PATH"
+mkdir -p "$TMPDIR" "$HOME" "$WINDIR" "$m/machine-certs" "$MONO_REGISTRY_PATH" /usr/share/.mono
 printf '127.0.0.1 localhost deploy-cloud.example certs.example\n' > "$m/hosts"
 
 # The stand-in servers (stubs/servers.py, stubs/sqlserver.py), started when they are not running yet.
 export STANDIN_SERVERS=${STANDIN_SERVERS:-/tmp/standin-servers}
-up() { (exec 3<>/dev/tcp/127.0.0.1/80) 2>/dev/null; }
-if ! up; then
+up() { (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null; }
+serve() {  # serve SCRIPT PORT: the script's servers are ready when PORT answers
+  up "$2" && return
   mkdir -p "$STANDIN_SERVERS"
-  setsid /usr/bin/python3 "$here/servers.py" >>"$STANDIN_SERVERS/servers.log" 2>&1 </dev/null &
-  for _ in $(seq 100); do up && break; sleep 0.1; done
-fi
-if ! (exec 3<>/dev/tcp/127.0.0.1/14330) 2>/dev/null; then
-  setsid /usr/bin/python3 "$here/sqlserver.py" >>"$STANDIN_SERVERS/sqlserver.log" 2>&1 </dev/null &
-  for _ in $(seq 100); do (exec 3<>/dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 0.1; done
-fi
+  setsid /usr/bin/python3 "$here/$1" >>"$STANDIN_SERVERS/${1%.py}.log" 2>&1 </dev/null &
+  for _ in $(seq 100); do up "$2" && break; sleep 0.1; done
+}
+serve servers.py 80
+serve sqlserver.py 14330
 # Mono trusts the stand-in's root CA, which signs the HTTPS certificate.
 root="$STANDIN_SERVERS/ca/SOLMEREN-Standin-Root.pem"
 trust="$XDG_CONFIG_HOME/.mono/new-certs/Trust"
