@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
-using Microsoft.VisualBasic.CompilerServices;
 
 namespace SelraRex
 {
