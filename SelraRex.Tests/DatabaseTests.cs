@@ -26,7 +26,9 @@ namespace SelraRex.Tests
                 m.Query("SELECT s.DisplayName, f.Manufacturer_Name, ss.Active, ss.Profile FROM Software s JOIN Manufacturers f ON f.Manufacturers_ID = s.Manufacturers_ID JOIN Systems_Software ss ON ss.Software_ID = s.Software_ID WHERE s.DisplayName = 'Zeta Tool'"));
             Assert.Equal("Update for Zeta|Zeta Tool\n",
                 m.Query("SELECT u.DisplayName, p.DisplayName FROM Systems_Software_Updates x JOIN Software u ON u.Software_ID = x.Software_ID JOIN Software p ON p.Software_ID = x.ParentSoftware_ID"));
-            Assert.Equal("SMB1Protocol|2\nTelnetClient|1\n", m.Query("SELECT f.FeatureName, sf.InstallState FROM Systems_Features sf JOIN Features f ON f.Features_ID = sf.Features_ID ORDER BY 1"));
+            Assert.Equal("Printing-Foundation-Features|Services d'impression|1\nSMB1Protocol|SMB 1.0|2\nTelnetClient|Telnet Client|1\n",
+                m.Query("SELECT f.FeatureName, f.DisplayName, sf.InstallState FROM Systems_Features sf JOIN Features f ON f.Features_ID = sf.Features_ID ORDER BY 1"));
+            Assert.Equal("S-1-5-21-1003\n", m.Query("SELECT ss.Profile FROM Systems_Software ss JOIN Software s ON s.Software_ID = ss.Software_ID WHERE s.DisplayName = 'Carol App'"));
 
             File.WriteAllText(m.File_In("registry.reg"), File.ReadAllText(m.File_In("registry.reg")).Replace("\"DisplayName\"=\"Alpha 32\"", ""));
             Assert.Equal(0, m.Run("SelraRex", m.Share, "/SW"));
@@ -40,10 +42,10 @@ namespace SelraRex.Tests
             var m = Database_Machine(HardwareTests.Wmi);
             Assert.Equal(0, m.Run("SelraRex", m.Share, "/HW"));
             // Schema 8.2.x keys operating systems on name, service pack and architecture only.
-            Assert.Equal("CX-100|Contoso|Microsoft Windows 10 Pro||4|2|2|\n",
+            Assert.Equal("CX-100+|Contoso|Microsoft Windows 10 Pro||4|2|2|\n",
                 m.Query("SELECT s.Model, f.Manufacturer_Name, o.OSName, o.OSVersion, s.MemoryBanks, s.MemoryBanks_Used, s.MemoryBanks_Free, s.AD_Description FROM Systems s JOIN Manufacturers f ON f.Manufacturers_ID = s.Manufacturers_ID JOIN OperatingSystems o ON o.OperatingSystems_ID = s.OperatingSystems_ID"));
             Assert.Equal("Core i5 A|3200\nCore i5 B|3200\n", m.Query("SELECT Name, MaximumClockSpeed FROM HW_Processors ORDER BY Name"));
-            Assert.Equal("192.168.1.10|1\n", m.Query("SELECT IPv4_Address, DHCP_Enabled FROM HW_NetworkAdapters WHERE IPv4_Address <> ''"));
+            Assert.Equal("Carte d'interface Ethernet|192.168.1.10|1\n", m.Query("SELECT Description, IPv4_Address, DHCP_Enabled FROM HW_NetworkAdapters WHERE IPv4_Address <> ''"));
             Assert.Equal("C:|NTFS\n", m.Query("SELECT DeviceID, FileSystem FROM LogicalDisks"));
 
             // A description kept in the database stays when the scan marks it MISSING.

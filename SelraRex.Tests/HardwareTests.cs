@@ -9,7 +9,7 @@ namespace SelraRex.Tests
         internal const string Wmi = @"
 [Win32_ComputerSystem]
 Manufacturer=Contoso
-Model=CX-100
+Model=CX-100+
 DomainRole=0
 TotalPhysicalMemory=17179869184
 [Win32_OperatingSystem]
@@ -50,7 +50,7 @@ Model=SSD 512
 Manufacturer=(Standard disk drives)
 Size=512105932800
 [Win32_NetworkAdapterConfiguration]
-Description=Ethernet A
+Description=Carte d'interface Ethernet
 MACAddress=00:11:22:33:44:55
 IPEnabled=True
 DHCPEnabled=True
@@ -120,6 +120,7 @@ FreeSpace=211101108224
 
             foreach (string posted in new[] { m.DP_Posted("INV_HW"), m.Cloud_Posted(tenant, "INV_HW") })
             {
+                Assert.Contains("<Model>CX-100+</Model>", posted);
                 Assert.Contains("<Name>Core i5 A</Name>", posted);
                 Assert.Contains("<Name>Core i5 B</Name>", posted);
                 Assert.Contains("<IPv4_Address>192.168.1.10</IPv4_Address>", posted);

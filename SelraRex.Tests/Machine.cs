@@ -74,6 +74,7 @@ namespace SelraRex.Tests
                 start.Arguments += " \"" + a + "\"";
             start.EnvironmentVariables["WINDOWS_STANDIN"] = Dir;
             start.EnvironmentVariables["Computername"] = ComputerName;
+            start.EnvironmentVariables["STANDIN_WINDOWS_BITS"] = Bits;
             using (var p = Process.Start(start))
             {
                 Output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
@@ -85,6 +86,7 @@ namespace SelraRex.Tests
         }
 
         public string Output;
+        public string Bits = "64";
 
         static string FindTop()
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Xunit;
@@ -38,6 +39,8 @@ namespace SelraRex.Tests
                 WINS_Enable_LMHosts = '1', WINS_Primary = "WINS1", Database_Path = "DBPATH", Tcp_Window_Size = "64240",
             };
             string insert = Module1.DB_SQL_NetworkAdapters(adapter)[1];
+            foreach (var parameter in Module1.Sql_Parameters.OrderByDescending(p => p.ParameterName.Length))
+                insert = insert.Replace(parameter.ParameterName, "'" + parameter.Value + "'");
             Assert.Contains("'METRIC','0','DHCPSRV'", insert);
             Assert.Contains("'SUFFIX','1','0','0','1','WINS1'", insert);
             Assert.Contains("'DBPATH','0','64240'", insert);

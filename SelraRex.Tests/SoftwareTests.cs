@@ -31,10 +31,13 @@ namespace SelraRex.Tests
 ""USERPROFILE""=""C:\\Users\\bob""
 [HKEY_USERS\S-1-5-21-1002\SOFTWARE" + Uninstall + @"BobApp]
 ""DisplayName""=""Bob App""
+[HKEY_USERS\S-1-5-21-1003\SOFTWARE" + Uninstall + @"CarolApp]
+""DisplayName""=""Carol App""
 ", systemIni);
             Directory.CreateDirectory(m.File_In("C:/Users/alice"));
             File.WriteAllText(m.File_In("wmi.txt"), "[Win32_OptionalFeature]\r\nName=TelnetClient\r\nCaption=Telnet Client\r\nInstallState=1\r\n"
-                + "[Win32_OptionalFeature]\r\nName=SMB1Protocol\r\nCaption=SMB 1.0\r\nInstallState=2\r\n");
+                + "[Win32_OptionalFeature]\r\nName=SMB1Protocol\r\nCaption=SMB 1.0\r\nInstallState=2\r\n"
+                + "[Win32_OptionalFeature]\r\nName=Printing-Foundation-Features\r\nCaption=Services d'impression\r\nInstallState=1\r\n");
             File.WriteAllText(m.File_In("C:/Users/alice/NTUser.Dat"), "[SOFTWARE" + Uninstall + "AliceApp]\r\n\"DisplayName\"=\"Alice App\"\r\n");
             return m;
         }
@@ -88,6 +91,15 @@ namespace SelraRex.Tests
             Assert.Equal(0, m.Run("SelraRex", m.Share, "/SW"));
             Assert.Contains("Deploy share is Offline", m.Log);
             Assert.Contains("[Bob App]", Inventory(m));
+        }
+
+        [Fact]
+        public void SW_on_32_bit_Windows_reads_the_native_entries_of_the_profile_hives()
+        {
+            var m = Software_Machine();
+            m.Bits = "32";
+            Assert.Equal(0, m.Run("SelraRex", m.Share, "/SW"));
+            Assert.Contains("[Alice App]", Inventory(m));
         }
     }
 }

@@ -73,13 +73,13 @@ Special=True
 SID=S-1-5-21-1-1001
 Name=alice
 Domain=CORP
-FullName=Alice Smith
+FullName=Alice Smith+Jones
 ", out string tenant);
             Assert.Equal(0, m.Run("SelraRex", m.Share, "/SYSTEMAFFINITY"));
             foreach (string posted in new[] { m.DP_Posted("INV_SystemAffinity"), m.Cloud_Posted(tenant, "INV_SystemAffinity") })
             {
                 Assert.Contains("<UserName>alice</UserName>", posted);
-                Assert.Contains("<LastName>Smith</LastName>", posted);
+                Assert.Contains("<LastName>Smith+Jones</LastName>", posted);
                 Assert.Contains("<LastUseTime>2026-12-01 08:30:00</LastUseTime>", posted);
                 Assert.Contains("<UserName>bob</UserName>", posted);
                 Assert.DoesNotContain("S-1-5-18", posted);

@@ -38,7 +38,9 @@ namespace SelraRex.Tests
             Assert.Contains("(403) Forbidden", File.ReadAllText(LogFile));
             Assert.Contains("CN=SOLMEREN-Deploy-OLD", Issuers(userMy));
 
-            Assert.Equal(0, m.Run("ValteNor", Machine.New_Tenant(), Guid.NewGuid().ToString(), "corp.example", "a@corp.example"));
+            string tenant = Machine.New_Tenant();
+            Assert.Equal(0, m.Run("ValteNor", tenant, Guid.NewGuid().ToString(), "corp.example", "anna+it@corp.example"));
+            Assert.Contains("\"Tenant_User_Email\": \"anna+it@corp.example\"", File.ReadAllText(Path.Combine(Machine.Servers, "cloud", tenant, m.ComputerName, "user_certreq.json")));
             Assert.Contains("Status OK received", File.ReadAllText(LogFile));
             Assert.Contains("Import PFX", File.ReadAllText(LogFile));
             Assert.DoesNotContain("CN=SOLMEREN-Deploy-OLD", Issuers(userMy));

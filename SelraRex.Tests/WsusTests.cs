@@ -57,13 +57,17 @@ ServerSelection=2
         {
             var m = new Machine(Machine.DP_Registry, Machine.DP_Ini);
             File.WriteAllText(m.File_In("updates.txt"), Updates);
+            string tenant = Machine.New_Tenant();
+            m.Run("SelraRex", m.Share, "/CLOUD=" + tenant + "," + Guid.NewGuid(), "/USERAFFINITY");
+            // Before the deploy log folder exists the scans still run.
+            Assert.Equal(0, m.Run("SelraRex", m.Share, "/WSUS"));
+            Assert.Contains("There are 3 assigned updates for this PC", m.Log);
+
             string logs = m.File_In("C:/Windows/temp/SOLMEREN-Deploy");
             Directory.CreateDirectory(logs);
             File.WriteAllText(Path.Combine(logs, m.ComputerName + "-1.log"), "Finished - 0x0\r\n");
             File.WriteAllText(Path.Combine(logs, m.ComputerName + "-1.fin"), "");
             File.WriteAllText(Path.Combine(logs, m.ComputerName + "-2.log"), "running\r\n");
-            string tenant = Machine.New_Tenant();
-            m.Run("SelraRex", m.Share, "/CLOUD=" + tenant + "," + Guid.NewGuid(), "/USERAFFINITY");
 
             Assert.Equal(0, m.Run("SelraRex", m.Share, "/WSUS"));
             Assert.Contains("There are 3 assigned updates for this PC", m.Log);

@@ -3,7 +3,7 @@
 python3-openssl).
 
 Deploy point (HTTP on 127.0.0.1:80, CA requests on 127.0.0.1:4444), and the cloud and enrolment
-service (HTTPS on 127.0.0.1:443 for deploy-cloud.example and certs.example, TLS 1.0 accepted).
+service (HTTPS on 127.0.0.1:443 for deploy-cloud.example and certs.example, TLS 1.2 and later).
 Everything lives under $STANDIN_SERVERS (default /tmp/standin-servers):
   ca/                 the stand-in's CAs (server CA, deploy point CA, one CA a tenant)
   dp/<system>/        what each system posted to the deploy point (<page>.json)
@@ -216,6 +216,7 @@ def cloud(host, page, headers, body, peer):
         tenant = f.get("Tenant_ID", "").upper()
         if not known_tenant(tenant):
             return answer(403, "Unknown tenant", "Forbidden")
+        store(["cloud", tenant, safe(f.get("SystemName"))], "user_certreq", f)
         root = ca("SOLMEREN-Standin-Root")[1]
         return answer(200, issue_pfx("SOLMEREN-Deploy-" + tenant, "CN=" + f.get("Tenant_User_Email", f.get("UserName", "")),
                                      f.get("PassWord", ""), [root]), "OK", "application/x-pkcs12")
@@ -327,7 +328,7 @@ class TlsServer(Server):
         super().__init__(address, handler)
         key, cert = server_cert()
         ctx = SSL.Context(SSL.TLS_METHOD)
-        ctx.set_min_proto_version(SSL.TLS1_VERSION)
+        ctx.set_min_proto_version(SSL.TLS1_2_VERSION)
         ctx.set_cipher_list(b"DEFAULT:@SECLEVEL=0")
         ctx.use_privatekey_file(key)
         ctx.use_certificate_chain_file(cert)

@@ -273,6 +273,13 @@ def parse_value(buf, p):
             data = buf[p:p + n]
             p += n
         return data.decode("utf-16-le" if t in (0xE7, 0xEF) else "latin-1"), p
+    if t in (0x63, 0x23):  # NTEXT, TEXT: LONGLEN max length, collation, LONGLEN length, data
+        p += 4 + 5
+        n = struct.unpack_from("<I", buf, p)[0]
+        p += 4
+        if n == 0xFFFFFFFF:
+            return None, p
+        return buf[p:p + n].decode("utf-16-le" if t == 0x63 else "latin-1"), p + n
     raise ValueError("parameter type 0x%02x" % t)
 
 

@@ -18,7 +18,9 @@ m=$WINDOWS_STANDIN
 export Computername=${Computername:-STANDIN-PC}
 export SystemDrive=${SystemDrive:-$m/C:}
 export WINDIR=${WINDIR:-$SystemDrive/Windows}
-export ProgramFiles="$SystemDrive/Program Files (x86)"
+# STANDIN_WINDOWS_BITS=32 makes a 32-bit Windows: no "ProgramFiles(x86)" in the environment.
+export STANDIN_WINDOWS_BITS=${STANDIN_WINDOWS_BITS:-64}
+if [ "$STANDIN_WINDOWS_BITS" = 32 ]; then export ProgramFiles="$SystemDrive/Program Files"; else export ProgramFiles="$SystemDrive/Program Files (x86)"; fi
 export TMPDIR="$m/Temp" HOME="$m/Users/$Computername" XDG_CONFIG_HOME="$m/Users/$Computername/.config"
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$m/mono-registry"
 mkdir -p "$TMPDIR" "$HOME" "$WINDIR" "$m/machine-certs" "$MONO_REGISTRY_PATH" /usr/share/.mono
@@ -45,4 +47,5 @@ exec unshare -m -u bash -c '
   mount --bind "$WINDOWS_STANDIN/machine-certs" /usr/share/.mono
   mount --bind "$WINDOWS_STANDIN/hosts" /etc/hosts
   exe=$1; shift
+  [ "$STANDIN_WINDOWS_BITS" = 32 ] && exec xvfb-run -a mono "$exe" "$@"
   exec xvfb-run -a env "ProgramFiles(x86)=$ProgramFiles" mono "$exe" "$@"' start "$exe" "$@"

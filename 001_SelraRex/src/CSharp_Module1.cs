@@ -409,11 +409,10 @@ namespace SelraRex
                     }
                     catch (Exception ex)
                     {
-                        // Any failure while listing or registering is swallowed here. It is
-                        // neither logged nor returned, so the caller cannot tell that scheduling
-                        // failed.
+                        // Any failure while listing or registering is logged here.
                         ProjectData.SetProjectError(ex);
                         Exception error = ex;
+                        Module1.Log("Scheduled Task ERROR Updating: " + TaskName + " " + error.Message);
                         colTasks = null;
                         ProjectData.ClearProjectError();
                     }

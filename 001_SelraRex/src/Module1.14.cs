@@ -20,7 +20,7 @@ namespace SelraRex
             Log("Request cloud client certificate from " + Cloud_Enroll_Url);
             try
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 string PassWord = Guid.NewGuid().ToString();
                 string postData = string.Format("X500Name={0}&DomainName={1}&SystemName={2}&UserName={3}&PassWord={4}&Tenant_ID={5}&Expected_GUID={6}",
                     HttpUtility.UrlEncode(X500Name), HttpUtility.UrlEncode(Get_ADDomainName()), HttpUtility.UrlEncode(Environment.MachineName),
@@ -64,7 +64,7 @@ namespace SelraRex
             Log("Cloud ping " + The_Url);
             try
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 string postData = string.Format("Tenant_ID={0}&DomainName={1}&SystemName={2}&UserName={3}",
                     Tenant_ID, HttpUtility.UrlEncode(Get_ADDomainName()), HttpUtility.UrlEncode(Environment.MachineName), HttpUtility.UrlEncode(Environment.UserName));
                 Answer = new StreamReader(Post_Form(The_Url, postData, The_Cert).GetResponseStream()).ReadToEnd();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Data.SqlClient;
 using System.DirectoryServices;
 using System.Linq;
 using System.Management;
@@ -251,6 +252,26 @@ namespace SelraRex
         {
             foreach (string Statement in Statements)
                 Sql_Str.Add(Statement);
+        }
+
+        /// <summary>
+        /// The values of the statements in Sql_Str, passed by DB_do with the batch.
+        /// </summary>
+        internal static List<SqlParameter> Sql_Parameters = new List<SqlParameter>();
+
+        /// <summary>
+        /// The parameter name that stands for Value in a statement of Sql_Str; equal values share one.
+        /// </summary>
+        private static string Sql_Value(object Value)
+        {
+            string Text = Convert.ToString(Value) ?? "";
+            SqlParameter Parameter = Sql_Parameters.Find(Known => Equals(Known.Value, Text));
+            if (Parameter == null)
+            {
+                Parameter = new SqlParameter("@Sql_Value" + Sql_Parameters.Count, Text);
+                Sql_Parameters.Add(Parameter);
+            }
+            return Parameter.ParameterName;
         }
 
         private static ManagementBaseObject[] Wmi_Query(string Class)

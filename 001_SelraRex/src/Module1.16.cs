@@ -34,7 +34,7 @@ namespace SelraRex
             Log("Sending " + Name + " data to " + The_Url);
             try
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 string XML = SelraRex.XML.structToXML(ref Records);
                 string postData = string.Format("Tenant_ID={0}&DomainName={1}&SystemName={2}&UserName={3}&Now={4}&{5}={6}",
                     Tenant_ID, Get_ADDomainName(), Environment.MachineName, Environment.UserName, DateTime.Now.ToString("yyyy-MM-dd HH':'mm':'ss"), Field, XML);

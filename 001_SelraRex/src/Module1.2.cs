@@ -78,6 +78,7 @@ namespace SelraRex
                 {
                     ProjectData.SetProjectError(ex);
                     Manufacturer_ID = "0";
+                    Module1.Log("DB_DO_Manufacturers: " + ex.Message);
                     ProjectData.ClearProjectError();
                 }
             }

@@ -25,7 +25,7 @@ namespace SelraRex
 				Module1.Log("Request CA Root certificate from " + PostUrl);
 				try
 				{
-					System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
+					System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 					string SystemName = Environment.MachineName;
 					string UserName = Environment.UserName;
 					string DomainName = Module1.Get_ADDomainName();
@@ -56,6 +56,10 @@ namespace SelraRex
 							reader.Close();
 						}
 						X509Certificate2 ClientCert = new X509Certificate2(data2);
+						// Only a self-signed CA certificate goes into the trusted root store.
+						X509BasicConstraintsExtension Constraints = ClientCert.Extensions["2.5.29.19"] as X509BasicConstraintsExtension;
+						if (Constraints == null || !Constraints.CertificateAuthority || ClientCert.SubjectName.Name != ClientCert.IssuerName.Name)
+							throw new System.Security.Cryptography.CryptographicException("Not a root CA certificate: " + ClientCert.Subject);
 						X509Store CertStore = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
 						CertStore.Open(OpenFlags.ReadWrite);
 						try
@@ -106,7 +110,7 @@ namespace SelraRex
 				Module1.Log("Request client certificate from " + PostUrl);
 				try
 				{
-					System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
+					System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 					string SystemName = Environment.MachineName;
 					string UserName = Environment.UserName;
 					string DomainName = Module1.Get_ADDomainName();
@@ -224,14 +228,16 @@ namespace SelraRex
 					string responseStatus = response.StatusDescription;
 					Directory.CreateDirectory(TempDirName);
 					byte[] buff = new byte[16346];
-					FileStream fs = new FileStream(TempDirName + "\\PayLoad.Zip", FileMode.Create, FileAccess.Write, FileShare.None);
-					int bytesRead = responseStream.Read(buff, 0, buff.Length);
-					while (bytesRead > 0)
+					using (FileStream fs = new FileStream(TempDirName + "\\PayLoad.Zip", FileMode.Create, FileAccess.Write, FileShare.None))
 					{
-						fs.Write(buff, 0, bytesRead);
-						bytesRead = responseStream.Read(buff, 0, buff.Length);
+						int bytesRead = responseStream.Read(buff, 0, buff.Length);
+						while (bytesRead > 0)
+						{
+							fs.Write(buff, 0, bytesRead);
+							bytesRead = responseStream.Read(buff, 0, buff.Length);
+						}
+						fs.Close();
 					}
-					fs.Close();
 					using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(TempDirName + "\\PayLoad.Zip"))
 					{
 						using (IEnumerator<Ionic.Zip.ZipEntry> enumerator = zip.GetEnumerator())
@@ -375,7 +381,7 @@ namespace SelraRex
 			bool success = false;
 			if (Operators.CompareString(The_Url, "", false) != 0)
 			{
-				System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
+				System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 				Module1.Log(string.Concat(new string[]
 				{
 					"Sending file ",
@@ -390,17 +396,18 @@ namespace SelraRex
 				string Exit_String = "";
 				Create_Time = File.GetCreationTime(LogFileName);
 				Modify_Time = File.GetLastWriteTime(LogFileName);
-				StreamReader sr = new StreamReader(LogFileName);
-				while (!sr.EndOfStream)
-				{
-					string line = sr.ReadLine();
-					if (line.StartsWith("Finished - "))
-					{
-						Exit_String = line.Substring(11);
-					}
-				}
 				try
 				{
+					StreamReader sr = new StreamReader(LogFileName);
+					while (!sr.EndOfStream)
+					{
+						string line = sr.ReadLine();
+						if (line.StartsWith("Finished - "))
+						{
+							Exit_String = line.Substring(11);
+						}
+					}
+					sr.Close();
 					string formDataBoundary = "----------------------------" + DateTime.Now.Ticks.ToString("x");
 					byte[] boundaryBytes = Encoding.UTF8.GetBytes("\r\n--" + formDataBoundary + "\r\n");
 					byte[] endBoundaryBytes = Encoding.UTF8.GetBytes("\r\n--" + formDataBoundary + "--\r\n");
@@ -466,7 +473,7 @@ namespace SelraRex
 				string SystemName = Environment.MachineName;
 				string UserName = Environment.UserName;
 				string DomainName = Module1.Get_ADDomainName();
-				System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
+				System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 				object NewVariable = UR;
 				string XML = SelraRex.XML.structToXML(ref NewVariable);
 				UR = (Module1.User_Rec_Type[])NewVariable;
@@ -475,11 +482,11 @@ namespace SelraRex
 				string postData = string.Format("Tenant_ID={0}&DomainName={1}&SystemName={2}&UserName={3}&Now={4}&XML={5}", new object[]
 				{
 					Module1.Tenant_ID,
-					DomainName,
-					SystemName,
-					UserName,
+					HttpUtility.UrlEncode(DomainName),
+					HttpUtility.UrlEncode(SystemName),
+					HttpUtility.UrlEncode(UserName),
 					DateTime.Now.ToString("yyyy-MM-dd HH':'mm':'ss"),
-					XML2
+					HttpUtility.UrlEncode(XML2)
 				});
 				byte[] data = encoding.GetBytes(postData);
 				var request = WebRequest.Create(The_Url) as HttpWebRequest;
@@ -556,7 +563,7 @@ namespace SelraRex
 			Module1.Log("Sending SW inventory data to " + The_Url);
 			try
 			{
-				System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
+				System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 				string SystemName = Environment.MachineName;
 				string UserName = Environment.UserName;
 				string DomainName = Module1.Get_ADDomainName();
@@ -614,7 +621,7 @@ namespace SelraRex
 			Module1.Log("Sending HW inventory data to " + The_Url);
 			try
 			{
-				System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
+				System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 				string SystemName = Environment.MachineName;
 				string UserName = Environment.UserName;
 				string DomainName = Module1.Get_ADDomainName();
@@ -628,11 +635,11 @@ namespace SelraRex
 				string postData = string.Format("Tenant_ID={0}&DomainName={1}&SystemName={2}&UserName={3}&Now={4}&XML_HW={5}", new object[]
 				{
 					Module1.Tenant_ID,
-					DomainName,
-					SystemName,
-					UserName,
+					HttpUtility.UrlEncode(DomainName),
+					HttpUtility.UrlEncode(SystemName),
+					HttpUtility.UrlEncode(UserName),
 					DateTime.Now.ToString("yyyy-MM-dd HH':'mm':'ss"),
-					XML2
+					HttpUtility.UrlEncode(XML2)
 				});
 				byte[] data = encoding.GetBytes(postData);
 				var request = WebRequest.Create(The_Url) as HttpWebRequest;

@@ -222,14 +222,14 @@ namespace SelraRex
             {
                 // A Deadline that does not parse exactly against the pattern is blanked before it
                 // reaches the INSERT. WU is passed by ref, so the caller sees the blank too.
-                var tempYyyymmdd = "yyyymmdd";
+                var tempYyyymmdd = "yyyyMMdd";
                 if (!DateTime.TryParseExact(WU.Deadline, tempYyyymmdd, new CultureInfo("en-US"), DateTimeStyles.None, out _))
                 {
                     WU.Deadline = "";
                 }
 
                 // The two branches use separate ifs. When both flags are set, the Windows Update
-                // statement replaces this one.
+                // statement follows this one and sets its own flag on the same row.
                 if (WU.IsManagedServer)
                 {
                     // The update sets only its own flag and leaves the other as stored, while the
@@ -240,7 +240,7 @@ namespace SelraRex
 
                 if (WU.IsWindowsUpdate)
                 {
-                    InfoString = "UPDATE Systems_WU SET Isinstalled='" + WU.IsInstalled.ToString() + "' , IsWindowsUpdate='1'WHERE Systems_Id = '" + Systems_ID.ToString() + "' AND WU_ID = '" + WU_ID.ToString() + "' IF @@ROWCOUNT=0 INSERT INTO Systems_WU (Systems_ID,WU_ID,Deadline,IsInstalled,IsManagedServer,IsWindowsUpdate) VALUES ('" + Systems_ID.ToString() + "','" + WU_ID.ToString() + "','" + WU.Deadline + "','" + WU.IsInstalled.ToString() + "', '0', '1')";
+                    InfoString += " UPDATE Systems_WU SET Isinstalled='" + WU.IsInstalled.ToString() + "' , IsWindowsUpdate='1'WHERE Systems_Id = '" + Systems_ID.ToString() + "' AND WU_ID = '" + WU_ID.ToString() + "' IF @@ROWCOUNT=0 INSERT INTO Systems_WU (Systems_ID,WU_ID,Deadline,IsInstalled,IsManagedServer,IsWindowsUpdate) VALUES ('" + Systems_ID.ToString() + "','" + WU_ID.ToString() + "','" + WU.Deadline + "','" + WU.IsInstalled.ToString() + "', '0', '1')";
                 }
 
                 SQL_Command.Transaction = SQL_Transaction;
@@ -522,7 +522,7 @@ namespace SelraRex
                 }
             }
 
-            var temp = "yyyymmdd";
+            var temp = "yyyyMMdd";
             if (!DateTime.TryParseExact(SW.InstallDate, temp, new CultureInfo("en-US"), DateTimeStyles.None, out _))
             {
                 SW.InstallDate = "";

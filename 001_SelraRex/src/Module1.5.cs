@@ -29,7 +29,7 @@ namespace SelraRex
             }
 
 
-            string format = "yyyymmdd";
+            string format = "yyyyMMdd";
 
             if ((!DateTime.TryParseExact(SW.InstallDate, format, new CultureInfo("en-US"), DateTimeStyles.None, out DateTime result)))
             {
@@ -109,7 +109,7 @@ namespace SelraRex
                     SOLMEREN_SQL_Cmd.CommandText = "Select Systems_Software_Updates_ID FROM Systems_Software_Updates WHERE Systems_ID=@Systems_ID AND Software_ID=@Software_ID AND Systems_Software_ID=@Systems_Software_ID";
                     SOLMEREN_SQL_Cmd.Parameters.AddWithValue("@Systems_ID", Systems_ID);
                     SOLMEREN_SQL_Cmd.Parameters.AddWithValue("@Software_ID", SW.Software_ID);
-                    SOLMEREN_SQL_Cmd.Parameters.AddWithValue("@Systems_Software_ID", SW.Systems_Software_ID);
+                    SOLMEREN_SQL_Cmd.Parameters.AddWithValue("@Systems_Software_ID", Systems_Software_ID);
                     SQL_Datareader = SOLMEREN_SQL_Cmd.ExecuteReader();
 
                     while (SQL_Datareader.Read())
@@ -205,7 +205,7 @@ namespace SelraRex
                     SOLMEREN_SQL_Cmd.CommandText = "Select Systems_Software_Updates_ID FROM Systems_Software_Updates WHERE Systems_ID=@Systems_ID AND Software_ID=@Software_ID AND Systems_Software_ID=@Systems_Software_ID";
                     SOLMEREN_SQL_Cmd.Parameters.AddWithValue("@Systems_ID", Systems_ID);
                     SOLMEREN_SQL_Cmd.Parameters.AddWithValue("@Software_ID", SW.Software_ID);
-                    SOLMEREN_SQL_Cmd.Parameters.AddWithValue("@Systems_Software_ID", SW.Systems_Software_ID);
+                    SOLMEREN_SQL_Cmd.Parameters.AddWithValue("@Systems_Software_ID", Systems_Software_ID);
                     SQL_Datareader = SOLMEREN_SQL_Cmd.ExecuteReader();
 
                     while (SQL_Datareader.Read())
@@ -235,7 +235,7 @@ namespace SelraRex
         {
             string strSQL;
 
-            strSQL = "UPDATE [LogicalDisks] SET IssystemDrive='" + IsSystemDrive.ToString() + "', FileSystem='" + FileSystem + "' ,Size ='" + Size + "' ,FreeSpace ='" + FreeSpace + "'  WHERE  Systems_ID = '" + System_Rec.Systems_ID.ToString() + "'  AND DeviceID='" + DeviceID + "'  AND ScanDate='" + DateAndTime.Today.ToString("yyyy-MM-dd") + "'  IF @@ROWCOUNT=0  INSERT INTO LogicalDisks (Systems_ID, DeviceID, IsSystemDrive, FileSystem, Size, FreeSpace, ScanDate) VALUES ('" + System_Rec.Systems_ID.ToString() + "','" + DeviceID + "','" + IsSystemDrive.ToString() + "', '" + FileSystem + "','" + Size + "','" + FreeSpace + "','" + DateAndTime.Today.ToString("yyyy-MM-dd") + "')";
+            strSQL = "UPDATE [LogicalDisks] SET IssystemDrive=" + Sql_Value(IsSystemDrive.ToString()) + ", FileSystem=" + Sql_Value(FileSystem) + " ,Size =" + Sql_Value(Size) + " ,FreeSpace =" + Sql_Value(FreeSpace) + "  WHERE  Systems_ID = '" + System_Rec.Systems_ID.ToString() + "'  AND DeviceID=" + Sql_Value(DeviceID) + "  AND ScanDate='" + DateAndTime.Today.ToString("yyyy-MM-dd") + "'  IF @@ROWCOUNT=0  INSERT INTO LogicalDisks (Systems_ID, DeviceID, IsSystemDrive, FileSystem, Size, FreeSpace, ScanDate) VALUES ('" + System_Rec.Systems_ID.ToString() + "'," + Sql_Value(DeviceID) + "," + Sql_Value(IsSystemDrive.ToString()) + ", " + Sql_Value(FileSystem) + "," + Sql_Value(Size) + "," + Sql_Value(FreeSpace) + ",'" + DateAndTime.Today.ToString("yyyy-MM-dd") + "')";
 
             return strSQL;
         }
@@ -244,8 +244,8 @@ namespace SelraRex
         {
             StringCollection Results = new StringCollection();
             Results.Clear();
-            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES ('" + PhysicalDisk.Manufacturer + "')");
-            Results.Add("INSERT INTO HW_PhysicalDisks ( Systems_ID,Manufacturers_ID,Name,Description,Manufacturer,Model,SerialNumber,FirmwareRevision,DeviceID,ConfigManagerErrorCode,[Index],InterfaceType,MediaType,Partitions,PNPDeviceID,SCSIBus,SCSILogicalUnit,SCSIPort,SCSITargetId,Signature,Size,Status,TotalCylinders,TotalHeads,TotalSectors,TotalTracks,TracksPerCylinder,SectorsPerTrack)   SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID,'" + PhysicalDisk.Name + "','" + PhysicalDisk.Description + "','" + PhysicalDisk.Manufacturer + "','" + PhysicalDisk.Model + "','" + PhysicalDisk.SerialNumber + "','" + PhysicalDisk.FirmwareRevision + "','" + PhysicalDisk.DeviceID + "','" + PhysicalDisk.ConfigManagerErrorCode + "','" + PhysicalDisk.Index + "','" + PhysicalDisk.InterfaceType + "','" + PhysicalDisk.MediaType + "','" + PhysicalDisk.Partitions + "','" + PhysicalDisk.PNPDeviceID + "','" + PhysicalDisk.SCSIBus + "','" + PhysicalDisk.SCSILogicalUnit + "','" + PhysicalDisk.SCSIPort + "','" + PhysicalDisk.SCSITargetId + "','" + PhysicalDisk.Signature + "','" + PhysicalDisk.Size + "','" + PhysicalDisk.Status + "','" + PhysicalDisk.TotalCylinders + "','" + PhysicalDisk.TotalHeads + "','" + PhysicalDisk.TotalSectors + "','" + PhysicalDisk.TotalTracks + "','" + PhysicalDisk.TracksPerCylinder + "','" + PhysicalDisk.SectorsPerTrack + "' FROM Manufacturers where (Manufacturer_Name ='" + PhysicalDisk.Manufacturer + "')");
+            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES (" + Sql_Value(PhysicalDisk.Manufacturer) + ")");
+            Results.Add("INSERT INTO HW_PhysicalDisks ( Systems_ID,Manufacturers_ID,Name,Description,Manufacturer,Model,SerialNumber,FirmwareRevision,DeviceID,ConfigManagerErrorCode,[Index],InterfaceType,MediaType,Partitions,PNPDeviceID,SCSIBus,SCSILogicalUnit,SCSIPort,SCSITargetId,Signature,Size,Status,TotalCylinders,TotalHeads,TotalSectors,TotalTracks,TracksPerCylinder,SectorsPerTrack)   SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID," + Sql_Value(PhysicalDisk.Name) + "," + Sql_Value(PhysicalDisk.Description) + "," + Sql_Value(PhysicalDisk.Manufacturer) + "," + Sql_Value(PhysicalDisk.Model) + "," + Sql_Value(PhysicalDisk.SerialNumber) + "," + Sql_Value(PhysicalDisk.FirmwareRevision) + "," + Sql_Value(PhysicalDisk.DeviceID) + "," + Sql_Value(PhysicalDisk.ConfigManagerErrorCode) + "," + Sql_Value(PhysicalDisk.Index) + "," + Sql_Value(PhysicalDisk.InterfaceType) + "," + Sql_Value(PhysicalDisk.MediaType) + "," + Sql_Value(PhysicalDisk.Partitions) + "," + Sql_Value(PhysicalDisk.PNPDeviceID) + "," + Sql_Value(PhysicalDisk.SCSIBus) + "," + Sql_Value(PhysicalDisk.SCSILogicalUnit) + "," + Sql_Value(PhysicalDisk.SCSIPort) + "," + Sql_Value(PhysicalDisk.SCSITargetId) + "," + Sql_Value(PhysicalDisk.Signature) + "," + Sql_Value(PhysicalDisk.Size) + "," + Sql_Value(PhysicalDisk.Status) + "," + Sql_Value(PhysicalDisk.TotalCylinders) + "," + Sql_Value(PhysicalDisk.TotalHeads) + "," + Sql_Value(PhysicalDisk.TotalSectors) + "," + Sql_Value(PhysicalDisk.TotalTracks) + "," + Sql_Value(PhysicalDisk.TracksPerCylinder) + "," + Sql_Value(PhysicalDisk.SectorsPerTrack) + " FROM Manufacturers where (Manufacturer_Name =" + Sql_Value(PhysicalDisk.Manufacturer) + ")");
             return Results;
         }
 
@@ -253,8 +253,8 @@ namespace SelraRex
         {
             StringCollection Results = new StringCollection();
             Results.Clear();
-            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES ('" + Mem.Manufacturer + "')");
-            Results.Add("INSERT INTO HW_MemDevices ( Systems_ID, Manufacturers_ID, Description,PartNumber,BankLabel,Size,Speed,FormFactor, MemoryType,  DataWidth,  DeviceLocator)   SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID,'" + Mem.Description + "','" + Mem.PartNumber + "','" + Mem.BankLabel + "','" + Mem.Size + "','" + Mem.Speed + "','" + Mem.FormFactor + "','" + Mem.MemoryType + "','" + Mem.DataWidth + "','" + Mem.DeviceLocator + "' FROM Manufacturers where (Manufacturer_Name ='" + Mem.Manufacturer + "')");
+            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES (" + Sql_Value(Mem.Manufacturer) + ")");
+            Results.Add("INSERT INTO HW_MemDevices ( Systems_ID, Manufacturers_ID, Description,PartNumber,BankLabel,Size,Speed,FormFactor, MemoryType,  DataWidth,  DeviceLocator)   SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID," + Sql_Value(Mem.Description) + "," + Sql_Value(Mem.PartNumber) + "," + Sql_Value(Mem.BankLabel) + "," + Sql_Value(Mem.Size) + "," + Sql_Value(Mem.Speed) + "," + Sql_Value(Mem.FormFactor) + "," + Sql_Value(Mem.MemoryType) + "," + Sql_Value(Mem.DataWidth) + "," + Sql_Value(Mem.DeviceLocator) + " FROM Manufacturers where (Manufacturer_Name =" + Sql_Value(Mem.Manufacturer) + ")");
             return Results;
         }
 
@@ -262,8 +262,8 @@ namespace SelraRex
         {
             StringCollection Results = new StringCollection();
             Results.Clear();
-            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES ('" + Processor.Manufacturer + "')");
-            Results.Add("INSERT INTO HW_Processors ( Systems_ID, Manufacturers_ID, Name,Description,DeviceID,ProcessorID,Version,Revision,AddressWidth,Architecture,NumberOfCores,NumberOfLogicalProcessors,Availability,ErrorCode,Status,CurrentClockSpeed,MaximumClockSpeed,ExternalClockSpeed,DataWidth,Family,L2CacheSize,L2CacheSpeed,L3CacheSize,L3CacheSpeed,Level,ProcessorType,Role,SocketDesignation)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID,'" + Processor.Name + "','" + Processor.Description + "','" + Processor.DeviceID + "','" + Processor.ProcessorID + "','" + Processor.Version + "','" + Processor.Revision + "','" + Processor.AddressWidth + "','" + Processor.Architecture + "','" + Processor.NumberOfCores + "','" + Processor.NumberOfLogicalProcessors + "','" + Processor.Availability + "','" + Processor.ErrorCode + "','" + Processor.Status + "','" + Processor.CurrentClockSpeed + "','" + Processor.MaximumClockSpeed + "','" + Processor.ExternalClockSpeed + "','" + Processor.DataWidth + "','" + Processor.Family + "','" + Processor.L2CacheSize + "','" + Processor.L2CacheSpeed + "','" + Processor.L3CacheSize + "','" + Processor.L3CacheSpeed + "','" + Processor.Level + "','" + Processor.ProcessorType + "','" + Processor.Role + "','" + Processor.SocketDesignation + "' FROM Manufacturers where (Manufacturer_Name ='" + Processor.Manufacturer + "')");
+            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES (" + Sql_Value(Processor.Manufacturer) + ")");
+            Results.Add("INSERT INTO HW_Processors ( Systems_ID, Manufacturers_ID, Name,Description,DeviceID,ProcessorID,Version,Revision,AddressWidth,Architecture,NumberOfCores,NumberOfLogicalProcessors,Availability,ErrorCode,Status,CurrentClockSpeed,MaximumClockSpeed,ExternalClockSpeed,DataWidth,Family,L2CacheSize,L2CacheSpeed,L3CacheSize,L3CacheSpeed,Level,ProcessorType,Role,SocketDesignation)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID," + Sql_Value(Processor.Name) + "," + Sql_Value(Processor.Description) + "," + Sql_Value(Processor.DeviceID) + "," + Sql_Value(Processor.ProcessorID) + "," + Sql_Value(Processor.Version) + "," + Sql_Value(Processor.Revision) + "," + Sql_Value(Processor.AddressWidth) + "," + Sql_Value(Processor.Architecture) + "," + Sql_Value(Processor.NumberOfCores) + "," + Sql_Value(Processor.NumberOfLogicalProcessors) + "," + Sql_Value(Processor.Availability) + "," + Sql_Value(Processor.ErrorCode) + "," + Sql_Value(Processor.Status) + "," + Sql_Value(Processor.CurrentClockSpeed) + "," + Sql_Value(Processor.MaximumClockSpeed) + "," + Sql_Value(Processor.ExternalClockSpeed) + "," + Sql_Value(Processor.DataWidth) + "," + Sql_Value(Processor.Family) + "," + Sql_Value(Processor.L2CacheSize) + "," + Sql_Value(Processor.L2CacheSpeed) + "," + Sql_Value(Processor.L3CacheSize) + "," + Sql_Value(Processor.L3CacheSpeed) + "," + Sql_Value(Processor.Level) + "," + Sql_Value(Processor.ProcessorType) + "," + Sql_Value(Processor.Role) + "," + Sql_Value(Processor.SocketDesignation) + " FROM Manufacturers where (Manufacturer_Name =" + Sql_Value(Processor.Manufacturer) + ")");
 
             return Results;
         }
@@ -272,8 +272,8 @@ namespace SelraRex
         {
             StringCollection Results = new StringCollection();
             Results.Clear();
-            Results.Add("UPDATE [Features] SET FeatureName='" + FeatureName + "',DisplayName='" + DisplayName + "' WHERE FeatureName='" + FeatureName + "' AND DisplayName='" + DisplayName + "'  IF @@ROWCOUNT=0 INSERT INTO Features (FeatureName, DisplayName) VALUES ('" + FeatureName + "','" + DisplayName + "')");
-            Results.Add("INSERT INTO Systems_Features ( Systems_ID, Features_ID, InstallState, Status)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Features.Features_ID,'" + InstallState + "','" + Status + "' FROM Features where (FeatureName ='" + FeatureName + "' AND DisplayName ='" + DisplayName + "')");
+            Results.Add("UPDATE [Features] SET FeatureName=" + Sql_Value(FeatureName) + ",DisplayName=" + Sql_Value(DisplayName) + " WHERE FeatureName=" + Sql_Value(FeatureName) + " AND DisplayName=" + Sql_Value(DisplayName) + "  IF @@ROWCOUNT=0 INSERT INTO Features (FeatureName, DisplayName) VALUES (" + Sql_Value(FeatureName) + "," + Sql_Value(DisplayName) + ")");
+            Results.Add("INSERT INTO Systems_Features ( Systems_ID, Features_ID, InstallState, Status)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Features.Features_ID," + Sql_Value(InstallState) + "," + Sql_Value(Status) + " FROM Features where (FeatureName =" + Sql_Value(FeatureName) + " AND DisplayName =" + Sql_Value(DisplayName) + ")");
             return Results;
         }
 
@@ -281,8 +281,8 @@ namespace SelraRex
         {
             StringCollection Results = new StringCollection();
             Results.Clear();
-            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES ('" + Enclosure.Manufacturer + "')");
-            Results.Add("INSERT INTO HW_Enclosures ( Systems_ID, Manufacturers_ID, Description, ChassisType, LockPresent, SerialNumber, ServicePhilosophy)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID,'" + Enclosure.Description + "','" + Enclosure.ChassisType + "','" + Enclosure.LockPresent + "','" + Enclosure.SerialNumber + "','" + Enclosure.ServicePhilosophy + "' FROM Manufacturers where (Manufacturer_Name ='" + Enclosure.Manufacturer + "')");
+            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES (" + Sql_Value(Enclosure.Manufacturer) + ")");
+            Results.Add("INSERT INTO HW_Enclosures ( Systems_ID, Manufacturers_ID, Description, ChassisType, LockPresent, SerialNumber, ServicePhilosophy)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID," + Sql_Value(Enclosure.Description) + "," + Sql_Value(Enclosure.ChassisType) + "," + Sql_Value(Enclosure.LockPresent) + "," + Sql_Value(Enclosure.SerialNumber) + "," + Sql_Value(Enclosure.ServicePhilosophy) + " FROM Manufacturers where (Manufacturer_Name =" + Sql_Value(Enclosure.Manufacturer) + ")");
             return Results;
         }
 
@@ -290,8 +290,8 @@ namespace SelraRex
         {
             StringCollection Results = new StringCollection();
             Results.Clear();
-            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES ('" + Battery.Manufacturer + "')");
-            Results.Add("INSERT INTO HW_Batteries ( Systems_ID, Manufacturers_ID, Description, DeviceID, Chemistry, Voltage)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID,'" + Battery.Description + "','" + Battery.DeviceID + "','" + Battery.Chemistry + "','" + Battery.Voltage + "' FROM Manufacturers where (Manufacturer_Name ='" + Battery.Manufacturer + "')");
+            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES (" + Sql_Value(Battery.Manufacturer) + ")");
+            Results.Add("INSERT INTO HW_Batteries ( Systems_ID, Manufacturers_ID, Description, DeviceID, Chemistry, Voltage)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID," + Sql_Value(Battery.Description) + "," + Sql_Value(Battery.DeviceID) + "," + Sql_Value(Battery.Chemistry) + "," + Sql_Value(Battery.Voltage) + " FROM Manufacturers where (Manufacturer_Name =" + Sql_Value(Battery.Manufacturer) + ")");
             return Results;
         }
 
@@ -300,8 +300,8 @@ namespace SelraRex
         {
             StringCollection Results = new StringCollection();
             Results.Clear();
-            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES ('" + BIOS.Manufacturer + "')");
-            Results.Add("INSERT INTO HW_BIOS ( Systems_ID, Manufacturers_ID, Description, Serial, Version)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID,'" + BIOS.Description + "','" + BIOS.Serial + "','" + BIOS.Version + "' FROM Manufacturers where (Manufacturer_Name ='" + BIOS.Manufacturer + "')");
+            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES (" + Sql_Value(BIOS.Manufacturer) + ")");
+            Results.Add("INSERT INTO HW_BIOS ( Systems_ID, Manufacturers_ID, Description, Serial, Version)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID," + Sql_Value(BIOS.Description) + "," + Sql_Value(BIOS.Serial) + "," + Sql_Value(BIOS.Version) + " FROM Manufacturers where (Manufacturer_Name =" + Sql_Value(BIOS.Manufacturer) + ")");
             return Results;
         }
 
@@ -309,8 +309,8 @@ namespace SelraRex
         {
             StringCollection Results = new StringCollection();
             Results.Clear();
-            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES ('" + KeyBoards.Manufacturer + "')");
-            Results.Add("INSERT INTO HW_KeyBoards ( Systems_ID, Manufacturers_ID, Description, Layout, NumberOfFunctionKeys)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID,'" + KeyBoards.Description + "','" + KeyBoards.Layout + "','" + KeyBoards.NumberOfFunctionKeys + "' FROM Manufacturers where (Manufacturer_Name ='" + KeyBoards.Manufacturer + "')");
+            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES (" + Sql_Value(KeyBoards.Manufacturer) + ")");
+            Results.Add("INSERT INTO HW_KeyBoards ( Systems_ID, Manufacturers_ID, Description, Layout, NumberOfFunctionKeys)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID," + Sql_Value(KeyBoards.Description) + "," + Sql_Value(KeyBoards.Layout) + "," + Sql_Value(KeyBoards.NumberOfFunctionKeys) + " FROM Manufacturers where (Manufacturer_Name =" + Sql_Value(KeyBoards.Manufacturer) + ")");
             return Results;
         }
 
@@ -318,7 +318,7 @@ namespace SelraRex
         {
             StringCollection Results = new StringCollection();
             Results.Clear();
-            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES ('" + NetworkAdapters.Manufacturer + "')");
+            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES (" + Sql_Value(NetworkAdapters.Manufacturer) + ")");
 
             if (Operators.CompareString(Conversions.ToString(NetworkAdapters.DHCP_Enabled), "1", false) != 0)
             {
@@ -350,7 +350,7 @@ namespace SelraRex
                 NetworkAdapters.IP_Filter_Security_Enabled = '0';
             }
 
-            Results.Add("INSERT INTO HW_NetworkAdapters ( Systems_ID, Manufacturers_ID, Description, IP_Enabled                      , MAC                             , IPv4_Address                    , IPv6_Address                    , IPv4_Subnet                     , IPv6_Subnet                     , IP_Default_Gateway              , IP_Gateway_Cost_Metric          , DHCP_Enabled                    , DHCP_Server                     , DHCP_LeaseObtained              , DHCP_LeaseExpired               , Netbios_Options                 , DNS_Domain                      , DNS_Hostname                    , DNS_Primary                     , DNS_Secondary                   , DNS_Tertiary                    , DNS_DomainSuffixSearchOrder     , DNS_Enabled_For_WINS            , DNS_Enabled_Domain_Registration , DNS_Enabled_Full_Registration   , WINS_Enable_LMHosts             , WINS_Primary                    , WINS_Secondary                  , Database_Path                   , IP_Filter_Security_Enabled      , Tcp_Window_Size)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID,'" + NetworkAdapters.Description + "','" + Conversions.ToString(NetworkAdapters.IP_Enabled) + "','" + NetworkAdapters.MAC + "','" + NetworkAdapters.IPv4_Address + "','" + NetworkAdapters.IPv6_Address + "','" + NetworkAdapters.IPv4_Subnet + "','" + NetworkAdapters.IPv6_Subnet + "','" + NetworkAdapters.IP_Default_Gateway + "','" + NetworkAdapters.IP_Gateway_Cost_Metric + "','" + Conversions.ToString(NetworkAdapters.DHCP_Enabled) + "','" + NetworkAdapters.DHCP_Server + "','" + NetworkAdapters.DHCP_LeaseObtained + "','" + NetworkAdapters.DHCP_LeaseExpired + "','" + NetworkAdapters.Netbios_Options + "','" + NetworkAdapters.DNS_Domain + "','" + NetworkAdapters.DNS_Hostname + "','" + NetworkAdapters.DNS_Primary + "','" + NetworkAdapters.DNS_Secondary + "','" + NetworkAdapters.DNS_Tertiary + "','" + NetworkAdapters.DNS_DomainSuffixSearchOrder + "','" + Conversions.ToString(NetworkAdapters.DNS_Enabled_For_WINS) + "','" + Conversions.ToString(NetworkAdapters.DNS_Enabled_Domain_Registration) + "','" + Conversions.ToString(NetworkAdapters.DNS_Enabled_Full_Registration) + "','" + Conversions.ToString(NetworkAdapters.WINS_Enable_LMHosts) + "','" + NetworkAdapters.WINS_Primary + "','" + NetworkAdapters.WINS_Secondary + "','" + NetworkAdapters.Database_Path + "','" + Conversions.ToString(NetworkAdapters.IP_Filter_Security_Enabled) + "','" + NetworkAdapters.Tcp_Window_Size + "' FROM Manufacturers where (Manufacturer_Name ='" + NetworkAdapters.Manufacturer + "')");
+            Results.Add("INSERT INTO HW_NetworkAdapters ( Systems_ID, Manufacturers_ID, Description, IP_Enabled                      , MAC                             , IPv4_Address                    , IPv6_Address                    , IPv4_Subnet                     , IPv6_Subnet                     , IP_Default_Gateway              , IP_Gateway_Cost_Metric          , DHCP_Enabled                    , DHCP_Server                     , DHCP_LeaseObtained              , DHCP_LeaseExpired               , Netbios_Options                 , DNS_Domain                      , DNS_Hostname                    , DNS_Primary                     , DNS_Secondary                   , DNS_Tertiary                    , DNS_DomainSuffixSearchOrder     , DNS_Enabled_For_WINS            , DNS_Enabled_Domain_Registration , DNS_Enabled_Full_Registration   , WINS_Enable_LMHosts             , WINS_Primary                    , WINS_Secondary                  , Database_Path                   , IP_Filter_Security_Enabled      , Tcp_Window_Size)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID," + Sql_Value(NetworkAdapters.Description) + "," + Sql_Value(Conversions.ToString(NetworkAdapters.IP_Enabled)) + "," + Sql_Value(NetworkAdapters.MAC) + "," + Sql_Value(NetworkAdapters.IPv4_Address) + "," + Sql_Value(NetworkAdapters.IPv6_Address) + "," + Sql_Value(NetworkAdapters.IPv4_Subnet) + "," + Sql_Value(NetworkAdapters.IPv6_Subnet) + "," + Sql_Value(NetworkAdapters.IP_Default_Gateway) + "," + Sql_Value(NetworkAdapters.IP_Gateway_Cost_Metric) + "," + Sql_Value(Conversions.ToString(NetworkAdapters.DHCP_Enabled)) + "," + Sql_Value(NetworkAdapters.DHCP_Server) + "," + Sql_Value(NetworkAdapters.DHCP_LeaseObtained) + "," + Sql_Value(NetworkAdapters.DHCP_LeaseExpired) + "," + Sql_Value(NetworkAdapters.Netbios_Options) + "," + Sql_Value(NetworkAdapters.DNS_Domain) + "," + Sql_Value(NetworkAdapters.DNS_Hostname) + "," + Sql_Value(NetworkAdapters.DNS_Primary) + "," + Sql_Value(NetworkAdapters.DNS_Secondary) + "," + Sql_Value(NetworkAdapters.DNS_Tertiary) + "," + Sql_Value(NetworkAdapters.DNS_DomainSuffixSearchOrder) + "," + Sql_Value(Conversions.ToString(NetworkAdapters.DNS_Enabled_For_WINS)) + "," + Sql_Value(Conversions.ToString(NetworkAdapters.DNS_Enabled_Domain_Registration)) + "," + Sql_Value(Conversions.ToString(NetworkAdapters.DNS_Enabled_Full_Registration)) + "," + Sql_Value(Conversions.ToString(NetworkAdapters.WINS_Enable_LMHosts)) + "," + Sql_Value(NetworkAdapters.WINS_Primary) + "," + Sql_Value(NetworkAdapters.WINS_Secondary) + "," + Sql_Value(NetworkAdapters.Database_Path) + "," + Sql_Value(Conversions.ToString(NetworkAdapters.IP_Filter_Security_Enabled)) + "," + Sql_Value(NetworkAdapters.Tcp_Window_Size) + " FROM Manufacturers where (Manufacturer_Name =" + Sql_Value(NetworkAdapters.Manufacturer) + ")");
 
             return Results;
         }
@@ -359,8 +359,8 @@ namespace SelraRex
         {
             StringCollection Results = new StringCollection();
             Results.Clear();
-            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES ('" + OnboardDevices.Manufacturer + "')");
-            Results.Add("INSERT INTO HW_OnBoardDevices ( Systems_ID, Manufacturers_ID, Description, PartNumber, DeviceType, SKUNumber)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID,'" + OnboardDevices.Description + "','" + OnboardDevices.PartNumber + "','" + OnboardDevices.DeviceType + "','" + OnboardDevices.SKUNumber + "' FROM Manufacturers where (Manufacturer_Name ='" + OnboardDevices.Manufacturer + "')");
+            Results.Add("INSERT INTO Manufacturers(Manufacturer_NAME) VALUES (" + Sql_Value(OnboardDevices.Manufacturer) + ")");
+            Results.Add("INSERT INTO HW_OnBoardDevices ( Systems_ID, Manufacturers_ID, Description, PartNumber, DeviceType, SKUNumber)  SELECT '" + System_Rec.Systems_ID.ToString() + "',Manufacturers.Manufacturers_ID," + Sql_Value(OnboardDevices.Description) + "," + Sql_Value(OnboardDevices.PartNumber) + "," + Sql_Value(OnboardDevices.DeviceType) + "," + Sql_Value(OnboardDevices.SKUNumber) + " FROM Manufacturers where (Manufacturer_Name =" + Sql_Value(OnboardDevices.Manufacturer) + ")");
             return Results;
         }
     }

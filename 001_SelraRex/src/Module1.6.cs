@@ -24,16 +24,16 @@ namespace SelraRex
 					case VariantType.Boolean:
 						{
 							// A Boolean is stored as a 4-byte DWORD: 1 when Value converts to
-							// true, otherwise the result of comparing Value with 0.
-							long Local_Value = Conversions.ToLong(Operators.CompareObjectEqual(Value, 0, false));
+							// true, otherwise 0.
+							long Local_Value = 0;
 							if (Conversions.ToBoolean(Value)) {
 								Local_Value = 1;
 							}
 							IntPtr myIntPtr = Marshal.AllocHGlobal(4);
 							Marshal.WriteInt32(myIntPtr, checked((int) Local_Value));
-							// Type 4 is REG_DWORD and the data size is always 4 bytes. The buffer
-							// from AllocHGlobal is not freed in this branch.
+							// Type 4 is REG_DWORD and the data size is always 4 bytes.
 							long ret = RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 4, myIntPtr, (IntPtr) 4);
+							Marshal.FreeHGlobal(myIntPtr);
 							break;
 						}
 
@@ -46,15 +46,13 @@ namespace SelraRex
 							// range is stored truncated rather than throwing.
 							Marshal.WriteInt32(myIntPtr, (int) Local_Value);
 							long ret =  RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 4, myIntPtr, (IntPtr) 4);
+							Marshal.FreeHGlobal(myIntPtr);
 							break;
 						}
 
 					case VariantType.String:
 						{
 							Value = RuntimeHelpers.GetObjectValue(Value);
-							// Every backslash is doubled before writing, so "C:\Temp" is stored as
-							// "C:\\Temp". Callers must pass single backslashes.
-							Value = RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(Value, null, "Replace", new object[] {"\\", "\\\\"}, null, null, null));
 							if (DataType == 1) {
 								// Type 1 (REG_SZ) gets one trailing null and type 7 (REG_MULTI_SZ)
 								// gets two, which ends the list. Any other DataType writes nothing
@@ -71,16 +69,15 @@ namespace SelraRex
 								long ret = RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 1, myIntPtr, (IntPtr) checked(Strings.Len(RuntimeHelpers.GetObjectValue(Value)) * 2));
 
 							} else if (DataType == 7) {
-								// The REG_MULTI_SZ size is the character count, not the byte
-								// count, so only about half of the buffer is written.
-								long ret =  RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 7, myIntPtr, (IntPtr) (Strings.Len(RuntimeHelpers.GetObjectValue(Value))));
+								// The REG_MULTI_SZ size is in bytes as well, both nulls included.
+								long ret =  RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 7, myIntPtr, (IntPtr) checked(Strings.Len(RuntimeHelpers.GetObjectValue(Value)) * 2));
 							}
+							Marshal.FreeHGlobal(myIntPtr);
 
 							break;
 						}
 
-					// A Byte() array is written as REG_BINARY (type 3) with its exact length. This
-					// is the only branch that frees its buffer.
+					// A Byte() array is written as REG_BINARY (type 3) with its exact length.
 					case VariantType.Array | VariantType.Byte:
 						{
 							//binary
@@ -129,10 +126,11 @@ namespace SelraRex
 				
 				UseWuServer = Conversions.ToLong(MyProject.Computer.Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Policies\\Microsoft\\Windows\\WindowsUpdate\\AU", "UseWuServer", null));
 				// Force64 opens the 64-bit registry view, so a 32-bit process still reads the
-				// native key. This handle is not closed.
+				// native key.
 				long MyReg = Get_Reg_Handle(HKEY_LOCAL_MACHINE, "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\WindowsUpdate", KEY_EXECUTE, true);
 				
 				SusClientID = Get_Reg_Val(MyReg, "SusClientID");
+				RegCloseKey((IntPtr) MyReg);
 				
 			} catch (Exception ex) {
 				
@@ -517,8 +515,8 @@ namespace SelraRex
 					Value = Strings.Space(MaxValueLen);
 					if (Ret == 0) {
 						// Types 1 and 2 (REG_SZ and REG_EXPAND_SZ) are returned with nulls removed
-						// and trimmed, and types 3 and 4 as a decimal number. All other types, and
-						// all failures, give an empty string.
+						// and trimmed, and types 3 and 4 of up to four bytes as a decimal number. All
+						// other types, longer binary data and all failures give an empty string.
 						if (TvarType == 1 | TvarType == 2) {
 							int tempref_Type = 0;
 							Ret = RegQueryValueEx((IntPtr) Reg_Handle, ref ValueName, 0, ref tempref_Type, ref Value, ref MaxValueLen);
@@ -530,8 +528,10 @@ namespace SelraRex
 							uint MyData = 0;
 							int tempref_Type = 0;
 							int tempref_MyData = checked((int) MyData);
+							// The int holds four bytes; longer data answers ERROR_MORE_DATA.
+							MaxValueLen = 4;
 							Ret = RegQueryValueExi((IntPtr) Reg_Handle, ref ValueName, 0, ref tempref_Type, ref tempref_MyData, ref MaxValueLen);
-							MyData = checked((uint) tempref_MyData);
+							MyData = unchecked((uint) tempref_MyData);
 							
 							if (Ret == 0) {
 								result = MyData.ToString();
@@ -549,8 +549,8 @@ namespace SelraRex
 
 		/// <summary>
 		/// Lists subkey names by index until ERROR_NO_MORE_ITEMS. The first call gets the name
-		/// length, and the second call reads the name with room for its null. Errors other than the
-		/// end of the list still add an entry and move on, and the handle is not closed.
+		/// length, and the second call reads the name with room for its null. Any other error, such as
+		/// a zero handle, ends the list too, and the handle is not closed.
 		/// </summary>
 		public static System.Collections.Specialized.StringCollection Enum_Reg_Keys (long Reg_Handle)
 		{
@@ -562,7 +562,7 @@ namespace SelraRex
 				int MaxNameLen = 65535;
 				string Value = Strings.Space(MaxNameLen);
 				sRet = RegEnumKeyEx((IntPtr) Reg_Handle, i, ref Value, ref MaxNameLen, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
-				if (sRet == ERROR_NO_MORE_ITEMS) {
+				if (sRet != 0) {
 					break;
 				}
 				{

@@ -113,7 +113,7 @@ namespace SelraRex
                 wowKeys.Clear();
                 nativeKeys.Clear();
 
-                // The Wow6432Node branch is always read; the native branch only on 64-bit Windows.
+                // Both branches are read; on 32-bit Windows only the native one exists.
                 long handle = Get_Reg_Handle(HKEY_USERS, hiveKeyName + "\\SOFTWARE\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall", KEY_EXECUTE, false);
                 if (handle != 0L)
                 {
@@ -122,7 +122,6 @@ namespace SelraRex
                 // Closed even when the handle is 0.
                 RegCloseKey((IntPtr)handle);
 
-                if (IsWindows64())
                 {
                     handle = Get_Reg_Handle(HKEY_USERS, hiveKeyName + "\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall", KEY_EXECUTE, false);
                     if (handle != 0L)

@@ -148,6 +148,10 @@ namespace SelraRex
                         // key does not change stored entries.
                         SW_Rec_Array[checked(unchecked(SW_Rec_Array.Length) - 1)] = SW_Rec;
                     }
+                    else
+                    {
+                        RegCloseKey((IntPtr)Handle);
+                    }
                 }
             }
             // Same steps as the 64-bit block, but through the 32-bit view. On 32-bit Windows this
@@ -214,7 +218,7 @@ namespace SelraRex
                     RegCloseKey((IntPtr)Handle);
                     if (IsProductCode(Key2))
                     {
-                        Handle = Get_Reg_Handle(HKEY_LOCAL_MACHINE, "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\UserData\\S-1-5-18\\Products\\" + ProductCode_To_MSInstallerID(Key2) + "\\InstallProperties", KEY_EXECUTE, false);
+                        Handle = Get_Reg_Handle(HKEY_LOCAL_MACHINE, "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\UserData\\S-1-5-18\\Products\\" + ProductCode_To_MSInstallerID(Key2) + "\\InstallProperties", KEY_EXECUTE, true);
                         SW_Rec.LocalInstallSource = Get_Reg_Val(Handle, "LocalPackage");
                         RegCloseKey((IntPtr)Handle);
                     }
@@ -223,6 +227,10 @@ namespace SelraRex
                         SW_Rec_Array = ((SW_Rec_Type[])Microsoft.VisualBasic.CompilerServices.Utils.CopyArray((Array)SW_Rec_Array, new SW_Rec_Type[checked(checked(unchecked(SW_Rec_Array.Length) + 1) - 1 + 1)]));
                     }
                     SW_Rec_Array[checked(unchecked(SW_Rec_Array.Length) - 1)] = SW_Rec;
+                }
+                else
+                {
+                    RegCloseKey((IntPtr)Handle);
                 }
             }
             // For each existing profile folder, its NTUser.Dat hive is passed to
@@ -279,9 +287,8 @@ namespace SelraRex
                             SW_Rec.ParentName = "";
                             SW_Rec.ProductCode = "";
                             // Volatile Environment exists only for a logged-on user. When it is
-                            // absent, Profile keeps whatever the previous record held. It becomes
-                            // the hive key name only if that earlier value was empty, so a stale
-                            // profile path can carry over.
+                            // absent, Profile becomes the hive key name.
+                            SW_Rec.Profile = "";
                             var locValKey = Get_Reg_Handle(HKEY_USERS, User_Key + "\\Volatile Environment", KEY_EXECUTE, false);
                             if (locValKey != 0)
                             {
@@ -343,6 +350,10 @@ namespace SelraRex
                             }
                             SW_Rec_Array[checked(unchecked(SW_Rec_Array.Length) - 1)] = SW_Rec;
                         }
+                        else
+                        {
+                            RegCloseKey((IntPtr)Handle);
+                        }
                     }
                     StringCollection UserKeys32 = new StringCollection();
                     UserKeys32.Clear();
@@ -371,6 +382,7 @@ namespace SelraRex
                             SW_Rec.Manufacturers_ID = 0;
                             SW_Rec.ParentName = "";
                             SW_Rec.ProductCode = "";
+                            SW_Rec.Profile = "";
                             var locValKey = Get_Reg_Handle(HKEY_USERS, User_Key + "\\Volatile Environment", KEY_EXECUTE, false);
                             if (locValKey != 0)
                             {
@@ -428,6 +440,10 @@ namespace SelraRex
                                 SW_Rec_Array = ((SW_Rec_Type[])Microsoft.VisualBasic.CompilerServices.Utils.CopyArray((Array)SW_Rec_Array, new SW_Rec_Type[checked(checked(unchecked(SW_Rec_Array.Length) + 1) - 1 + 1)]));
                             }
                             SW_Rec_Array[checked(unchecked(SW_Rec_Array.Length) - 1)] = SW_Rec;
+                        }
+                        else
+                        {
+                            RegCloseKey((IntPtr)Handle);
                         }
                     }
                 }

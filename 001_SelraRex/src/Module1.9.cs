@@ -338,7 +338,7 @@ namespace SelraRex
                                 {
                                     Log("Get LogFiles");
                                     string WinDir = System.Environment.GetEnvironmentVariable("WINDIR") + @"\temp\SOLMEREN-Deploy";
-                                    string[] Files = System.IO.Directory.GetFiles(WinDir, System.Environment.MachineName + "*.log");
+                                    string[] Files = FileOrDirExists(WinDir) ? System.IO.Directory.GetFiles(WinDir, System.Environment.MachineName + "*.log") : new string[0];
                                     int Idx3 = 0;
                                     while (Idx3 < Files.Length)
                                     {
@@ -347,7 +347,7 @@ namespace SelraRex
                                         // to ".log", so "PC01abc.log" yields "PC01abc"; the same
                                         // stem names the .fin and .cloud marker files.
                                         string Guid = FileName.Substring(WinDir.Length + 1);
-                                        Guid = Guid.Substring(0, Guid.IndexOf(".log"));
+                                        Guid = Guid.Substring(0, Guid.IndexOf(".log", StringComparison.OrdinalIgnoreCase));
                                         // A .cloud marker means this log was already delivered, so
                                         // it is not uploaded again on a later run.
                                         if (!FileOrDirExists(WinDir + @"\" + Guid + ".cloud"))
@@ -514,6 +514,7 @@ namespace SelraRex
                             {
                                 System_Rec = new System_Rec_Type();
                                 Sql_Str.Clear();
+                                Sql_Parameters.Clear();
                                 SW_Rec_Array = new SW_Rec_Type[1];
                                 // The software array starts with one empty slot, which
                                 // Get_Software fills by growing it.
@@ -572,6 +573,7 @@ namespace SelraRex
                         case "/HW":
                             {
                                 Sql_Str.Clear();
+                                Sql_Parameters.Clear();
                                 System_Rec = new System_Rec_Type();
                                 System_Rec.AD_Description = Get_System_AD_Description();
                                 try

@@ -188,7 +188,7 @@ namespace SelraRex
                     len = Strings.Len(result_Str);
                     res = GetPrivateProfileString(ref sSection, ref sKeyName, ref sDefValue, ref result_Str, len, ref sInifile);
                 }
-                while (!(checked(len + 2) > res | res == 0));
+                while (!(checked(len - 1) > res | res == 0));
                 if (res > 0)
                     Get_Ini = Strings.Left(result_Str, res);
                 else
@@ -532,6 +532,7 @@ namespace SelraRex
                 SqlCommand SQLcmd = SQL_Connection.CreateCommand();
                 SQLcmd.Transaction = SQL_Transaction;
                 SQLcmd.CommandText = Str;
+                SQLcmd.Parameters.AddRange(Sql_Parameters.ToArray());
                 SQL_Datareader = SQLcmd.ExecuteReader();
                 while (SQL_Datareader.Read())
                     Log(Conversions.ToString(SQL_Datareader[0]));

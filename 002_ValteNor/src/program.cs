@@ -80,7 +80,7 @@ namespace ValteNor
                     X500Name = X500Name + ",DC=" + DomainPart;
 
                 System.Text.ASCIIEncoding encoding = new ASCIIEncoding();
-                string postData = "X500Name=" + X500Name + "&DomainName=" + DomainName + "&SystemName=" + strMachineName + "&UserName=" + strLoginName + "&PassWord=" + psw + "&Tenant_ID=" + Tenant_ID + "&Expected_GUID=" + Expected_GUID + "&Tenant_User_Email=" + Tenant_User_Email;
+                string postData = "X500Name=" + Uri.EscapeDataString(X500Name) + "&DomainName=" + Uri.EscapeDataString(DomainName) + "&SystemName=" + Uri.EscapeDataString(strMachineName) + "&UserName=" + Uri.EscapeDataString(strLoginName) + "&PassWord=" + psw + "&Tenant_ID=" + Uri.EscapeDataString(Tenant_ID) + "&Expected_GUID=" + Uri.EscapeDataString(Expected_GUID) + "&Tenant_User_Email=" + Uri.EscapeDataString(Tenant_User_Email);
                 Buffer = encoding.GetBytes(postData);
 
                 Log("Creating https request " + The_Url);
@@ -194,6 +194,7 @@ namespace ValteNor
                 else
                 {
                     Log("Https request status " + targetURI);
+                    WebResp.Close();
 
                 }
 
