@@ -19,7 +19,7 @@ KBArticleIDs[]=5001
 Source=ssWindowsUpdate
 UpdateID=bbbb-2
 RevisionNumber=5
-Title=Cumulative Update B
+Title=Update for Visual C++ B
 IsInstalled=0
 Categories[]=Updates
 KBArticleIDs[]=123|456
@@ -77,6 +77,7 @@ ServerSelection=2
             foreach (string posted in new[] { m.DP_Posted("INV_WU"), m.Cloud_Posted(tenant, "INV_WU") })
             {
                 Assert.Contains("Managed Update D", posted);
+                Assert.Contains("Update for Visual C++ B", posted);
                 Assert.Contains("<KBArticleIDs>KB123;KB456</KBArticleIDs>", posted);
                 Assert.Contains("<MoreInfoUrls>https://support.example/123;https://support.example/456</MoreInfoUrls>", posted);
                 Assert.Contains("<HResult>-2145124329</HResult>", posted);

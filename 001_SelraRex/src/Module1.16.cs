@@ -8,6 +8,7 @@ using System.Management;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Web;
 using Microsoft.VisualBasic.CompilerServices;
 
 namespace SelraRex
@@ -37,7 +38,7 @@ namespace SelraRex
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 string XML = SelraRex.XML.structToXML(ref Records);
                 string postData = string.Format("Tenant_ID={0}&DomainName={1}&SystemName={2}&UserName={3}&Now={4}&{5}={6}",
-                    Tenant_ID, Get_ADDomainName(), Environment.MachineName, Environment.UserName, DateTime.Now.ToString("yyyy-MM-dd HH':'mm':'ss"), Field, XML);
+                    Tenant_ID, HttpUtility.UrlEncode(Get_ADDomainName()), HttpUtility.UrlEncode(Environment.MachineName), HttpUtility.UrlEncode(Environment.UserName), DateTime.Now.ToString("yyyy-MM-dd HH':'mm':'ss"), Field, HttpUtility.UrlEncode(XML));
                 HttpWebResponse response = Post_Form(The_Url, postData, The_Cert);
                 string html = new StreamReader(response.GetResponseStream()).ReadToEnd();
                 success = true;

@@ -32,7 +32,7 @@ namespace SelraRex
 					Guid guid = Guid.NewGuid();
 					string PassWord = guid.ToString();
 					UTF8Encoding encoding = new UTF8Encoding();
-					string postData = string.Format("DomainName={0}&SystemName={1}&UserName={2}&PassWord={3}", DomainName, SystemName, UserName, PassWord);
+					string postData = string.Format("DomainName={0}&SystemName={1}&UserName={2}&PassWord={3}", HttpUtility.UrlEncode(DomainName), HttpUtility.UrlEncode(SystemName), HttpUtility.UrlEncode(UserName), PassWord);
 					byte[] data = encoding.GetBytes(postData);
 					var request = WebRequest.Create(PostUrl) as HttpWebRequest;
 					request.Credentials = CredentialCache.DefaultCredentials;
@@ -119,10 +119,10 @@ namespace SelraRex
 					UTF8Encoding encoding = new UTF8Encoding();
 					string postData = string.Format("X500Name={0}&DomainName={1}&SystemName={2}&UserName={3}&PassWord={4}", new object[]
 					{
-						Module1.X500Name,
-						DomainName,
-						SystemName,
-						UserName,
+						HttpUtility.UrlEncode(Module1.X500Name),
+						HttpUtility.UrlEncode(DomainName),
+						HttpUtility.UrlEncode(SystemName),
+						HttpUtility.UrlEncode(UserName),
 						PassWord
 					});
 					byte[] data = encoding.GetBytes(postData);
@@ -207,10 +207,10 @@ namespace SelraRex
 					string DomainName = Module1.Get_ADDomainName();
 					string postData = string.Format("DomainName={0}&SystemName={1}&UserName={2}&Path={3}", new object[]
 					{
-						DomainName,
-						SystemName,
-						UserName,
-						Path
+						HttpUtility.UrlEncode(DomainName),
+						HttpUtility.UrlEncode(SystemName),
+						HttpUtility.UrlEncode(UserName),
+						HttpUtility.UrlEncode(Path)
 					});
 					UTF8Encoding encoding = new UTF8Encoding();
 					byte[] data = encoding.GetBytes(postData);
@@ -529,7 +529,7 @@ namespace SelraRex
 				try
 				{
 					UTF8Encoding encoding = new UTF8Encoding();
-					string postData = string.Format("DomainName={0}&SystemName={1}&UserName={2}", DomainName, SystemName, UserName);
+					string postData = string.Format("DomainName={0}&SystemName={1}&UserName={2}", HttpUtility.UrlEncode(DomainName), HttpUtility.UrlEncode(SystemName), HttpUtility.UrlEncode(UserName));
 					byte[] data = encoding.GetBytes(postData);
 					var request = WebRequest.Create(PostUrl) as HttpWebRequest;
 					request.ClientCertificates.Add(Module1.The_Client_Certificate_DP);
