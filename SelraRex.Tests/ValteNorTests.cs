@@ -9,7 +9,7 @@ namespace SelraRex.Tests
 {
     public class ValteNorTests
     {
-        static readonly string LogFile = Path.Combine(Machine.Top, "002_ValteNor/bin/Debug/net48/SOLMEREN-GetCert-" + Environment.UserName + ".Log");
+        static readonly string LogFile = Path.Combine(Machine.Top, "ValteNor/bin/Debug/net48/SOLMEREN-GetCert-" + Environment.UserName + ".Log");
 
         static string[] Issuers(string folder) =>
             Directory.GetFiles(folder, "*.cer").Select(f => new X509Certificate2(f).Issuer).ToArray();

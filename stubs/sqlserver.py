@@ -6,7 +6,7 @@ Only what the program uses: PRELOGIN, LOGIN7 (user and password checked against
 $STANDIN_SQL_USER / $STANDIN_SQL_PASSWORD, default SOLMEREN-Deploy / Standin-Pa55), SQL batches,
 RPC sp_executesql with text and integer parameters, transaction manager requests (begin,
 commit, rollback), result sets of text and integer columns, ERROR tokens. Each database is
-$STANDIN_SERVERS/sql/<database>.sqlite, made at its first login from 001_SelraRex/schema.sql.
+$STANDIN_SERVERS/sql/<database>.sqlite, made at its first login from SelraRex/schema.sql.
 T-SQL carried over: [name], @param, "IF @@ROWCOUNT=0 [Begin ... End]", @@IDENTITY, statements
 back to back or joined by ';'. As in SQL Server, a failed statement fails alone and the batch goes on.
 """
@@ -20,7 +20,7 @@ import threading
 DATA = os.environ.get("STANDIN_SERVERS", "/tmp/standin-servers")
 USER = os.environ.get("STANDIN_SQL_USER", "SOLMEREN-Deploy")
 PASSWORD = os.environ.get("STANDIN_SQL_PASSWORD", "Standin-Pa55")
-SCHEMA = os.path.join(os.path.dirname(os.path.abspath(__file__)), "..", "001_SelraRex", "schema.sql")
+SCHEMA = os.path.join(os.path.dirname(os.path.abspath(__file__)), "..", "SelraRex", "schema.sql")
 COLLATION = bytes([0x09, 0x04, 0xD0, 0x00, 0x34])  # Latin1_General_CI_AS
 lock = threading.Lock()
 

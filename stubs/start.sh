@@ -9,8 +9,8 @@ top=$(dirname "$here")
 program=${1:?usage: stubs/start.sh SelraRex|ValteNor [arguments...]}
 shift
 case "$program" in
-  SelraRex) exe="$top/001_SelraRex/bin/Debug/net48/SelraRex.exe" ;;
-  ValteNor) exe="$top/002_ValteNor/bin/Debug/net48/ValteNor.exe" ;;
+  SelraRex) exe="$top/SelraRex/bin/Debug/net48/SelraRex.exe" ;;
+  ValteNor) exe="$top/ValteNor/bin/Debug/net48/ValteNor.exe" ;;
   *) echo "unknown program: $program" >&2; exit 2 ;;
 esac
 export WINDOWS_STANDIN=$(mkdir -p "${WINDOWS_STANDIN:-$PWD/standin}" && cd "${WINDOWS_STANDIN:-$PWD/standin}" && pwd)
