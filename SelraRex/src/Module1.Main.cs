@@ -8,50 +8,6 @@ namespace SelraRex
 {
     public static partial class Module1
     {
-        public struct BaseBoards_Type
-        {
-            public string Manufacturer;
-            public string Description;
-            public string Product;
-            public string Version;
-            public string SerialNumber;
-        }
-
-        public struct BIOS_Type
-        {
-            public string Manufacturer;
-            public string Description;
-            public string Serial;
-            public string Version;
-        }
-
-        public struct Batteries_Type
-        {
-            public string Manufacturer;
-            public string Description;
-            public string DeviceID;
-            public string Chemistry;
-            public string Voltage;
-        }
-
-        public struct Enclosure_Type
-        {
-            public string Manufacturer;
-            public string Description;
-            public string ChassisType;
-            public string LockPresent;
-            public string SerialNumber;
-            public string ServicePhilosophy;
-        }
-
-        public struct Feature_Rec_Type
-        {
-            public string DisplayName;
-            public string Name;
-            public string InstallState;
-            public string Status;
-        }
-
         [STAThread()]
         public static void Main()
         {
