@@ -16,9 +16,9 @@ namespace SelraRex.Tests
                 des.Key = MD5.Create().ComputeHash(Encoding.ASCII.GetBytes("<TRIPLE_DES_KEY>"));
                 byte[] plain = Encoding.ASCII.GetBytes("Pa55-word!");
                 string stored = Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
-                Assert.Equal("Pa55-word!", Crypto.ah.DecryptTripleDES(stored, "<TRIPLE_DES_KEY>"));
+                Assert.Equal("Pa55-word!", Crypto.Cipher.DecryptTripleDES(stored, "<TRIPLE_DES_KEY>"));
             }
-            Assert.ThrowsAny<Exception>(() => Crypto.ah.DecryptTripleDES("not base64!", "<TRIPLE_DES_KEY>"));
+            Assert.ThrowsAny<Exception>(() => Crypto.Cipher.DecryptTripleDES("not base64!", "<TRIPLE_DES_KEY>"));
         }
 
         [Fact]

@@ -8,7 +8,7 @@ namespace SelraRex.Crypto
     /// The System.Ini SQL_Password is stored as Base64 of TripleDES (ECB, PKCS7) with the MD5 hash
     /// of the key text as the key.
     /// </summary>
-    public static class ah
+    public static class Cipher
     {
         public static string DecryptTripleDES(string EncryptedText, string Key)
         {

@@ -20,7 +20,7 @@ namespace SelraRex
             return IsGUID(Tenant) ? Tenant.ToUpper() : "";
         }
 
-        private static bool Cert_InValidity(X509Certificate2 Cert)
+        private static bool Cert_In_Validity_Period(X509Certificate2 Cert)
         {
             return DateTime.Now >= Cert.NotBefore && DateTime.Now <= Cert.NotAfter;
         }
@@ -45,7 +45,7 @@ namespace SelraRex
             foreach (X509Certificate2 Stored in Machine_Certs(StoreName.My))
             {
                 X509Certificate2 Cert = With_Kept_Key(Stored);
-                if (Cert.HasPrivateKey && Cert_InValidity(Cert) && Issuer_Tenant(Cert.Issuer) == "" && Same_Name(Cert.Subject, X500Name))
+                if (Cert.HasPrivateKey && Cert_In_Validity_Period(Cert) && Issuer_Tenant(Cert.Issuer) == "" && Same_Name(Cert.Subject, X500Name))
                 {
                     The_Client_Certificate_DP = Cert;
                     return true;
@@ -58,7 +58,7 @@ namespace SelraRex
         {
             foreach (X509Certificate2 Cert in Machine_Certs(StoreName.Root))
             {
-                if (Cert_InValidity(Cert) && Issuer_Tenant(Cert.Subject) == "")
+                if (Cert_In_Validity_Period(Cert) && Issuer_Tenant(Cert.Subject) == "")
                     return true;
             }
             return false;
@@ -69,7 +69,7 @@ namespace SelraRex
             foreach (X509Certificate2 Stored in Machine_Certs(StoreName.My))
             {
                 X509Certificate2 Cert = With_Kept_Key(Stored);
-                if (Cert.HasPrivateKey && Cert_InValidity(Cert) && Tenant_ID != "" && Issuer_Tenant(Cert.Issuer) == Tenant_ID.ToUpper())
+                if (Cert.HasPrivateKey && Cert_In_Validity_Period(Cert) && Tenant_ID != "" && Issuer_Tenant(Cert.Issuer) == Tenant_ID.ToUpper())
                 {
                     The_Client_Certificate_Cloud = Cert;
                     return true;

@@ -403,7 +403,7 @@ namespace SelraRex
         /// Returns true only when the certificate reported no policy errors; any error in name,
         /// chain or availability makes it false.
         /// </summary>
-        public static bool AcceptAllCertifications(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        public static bool AcceptValidCertificates(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             bool result = sslPolicyErrors == SslPolicyErrors.None;
             return result;

@@ -17,7 +17,7 @@ namespace SelraRex
         public static bool SaveWindowsUpdate(ref WU_Structure_Type WU)
         {
             string InfoString = null;
-            bool DB_DO_WU_Result_1 = true;
+            bool result = true;
             var SQL_Command = SQL_Connection.CreateCommand();
 
             if (!Information.IsNothing(WU.Description))
@@ -81,15 +81,15 @@ namespace SelraRex
             {
                 Log("DB_DO_WU: " + e.Message);
                 Log("DB_DO_WU: " + InfoString);
-                DB_DO_WU_Result_1 = false;
+                result = false;
             }
-            return DB_DO_WU_Result_1;
+            return result;
         }
 
         public static bool DB_DO_Delete_Systems_WU(int Systems_ID)
         {
             string InfoString = null;
-            bool DB_DO_Delete_Systems_WU_Result_1 = true;
+            bool result = true;
             var SQL_Command = SQL_Connection.CreateCommand();
 
             try
@@ -108,10 +108,10 @@ namespace SelraRex
             {
                 Log("DB_DO_Delets_Systems_WU: " + e.Message);
                 Log("DB_DO_WU: " + InfoString);
-                DB_DO_Delete_Systems_WU_Result_1 = false;
+                result = false;
             }
 
-            return DB_DO_Delete_Systems_WU_Result_1;
+            return result;
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace SelraRex
         public static bool DB_DO_Delete_WU_History(int Systems_ID)
         {
             string InfoString = null;
-            bool DB_DO_Delete_WU_History_Result_1 = true;
+            bool result = true;
             var SQL_Command = SQL_Connection.CreateCommand();
 
             try
@@ -140,16 +140,16 @@ namespace SelraRex
             {
                 Log("DB_DO_Delete_WU_History: " + e.Message);
                 Log("DB_DO_WU: " + InfoString);
-                DB_DO_Delete_WU_History_Result_1 = false;
+                result = false;
             }
 
-            return DB_DO_Delete_WU_History_Result_1;
+            return result;
         }
 
         public static bool DB_DO_WU_History(int Systems_ID, int WU_ID, ref WU_History_Structure_Type History)
         {
             string InfoString = null;
-            bool DB_DO_WU_History_Result_1 = true;
+            bool result = true;
             var SQL_Command = SQL_Connection.CreateCommand();
 
             // Both the numeric code and its text go into WU_History. Any code other than 1 or 2 is
@@ -206,16 +206,16 @@ namespace SelraRex
                 Log("DB_DO_WU_History: " + e.Message);
                 Log("DB_DO_WU_History: " + History.ActionTime.ToString());
                 Log("DB_DO_WU: " + InfoString);
-                DB_DO_WU_History_Result_1 = false;
+                result = false;
             }
-            return DB_DO_WU_History_Result_1;
+            return result;
         }
 
 
         public static bool DB_DO_Systems_WU(int Systems_ID, int WU_ID, ref WU_Structure_Type WU)
         {
             string InfoString = null;
-            bool DB_DO_Systems_WU_Result_1 = true;
+            bool result = true;
             var SQL_Command = SQL_Connection.CreateCommand();
 
             try
@@ -256,16 +256,16 @@ namespace SelraRex
                 Log("DB_DO_Systems_WU: " + e.Message);
                 Log("DB_DO_Systems_WU Title: " + WU.Title);
                 Log("DB_DO_WU SQL: " + InfoString);
-                DB_DO_Systems_WU_Result_1 = false;
+                result = false;
             }
 
-            return DB_DO_Systems_WU_Result_1;
+            return result;
         }
 
         public static bool DB_DO_Systems_TaskActions(int Systems_ID, int Task_ID, TasksAction_Structure_Type TaskAction)
         {
             string InfoString = null;
-            bool DB_DO_Systems_TaskActions_Result_1 = true;
+            bool result = true;
             var SQL_Command = SQL_Connection.CreateCommand();
 
             if (!Information.IsNothing(TaskAction.TaskName))
@@ -305,16 +305,16 @@ namespace SelraRex
             {
                 Log("DB_DO_Systems_TaskActions: " + e.Message);
                 Log("DB_DO_Systems_TaskActions SQL: " + InfoString);
-                DB_DO_Systems_TaskActions_Result_1 = false;
+                result = false;
             }
 
-            return DB_DO_Systems_TaskActions_Result_1;
+            return result;
         }
 
         public static bool DB_DO_Systems_Users(int Systems_ID, User_Rec_Type User)
         {
             string InfoString = null;
-            bool DB_DO_Systems_Users_Result_1 = true;
+            bool result = true;
             var SQL_Command = SQL_Connection.CreateCommand();
 
             try
@@ -339,17 +339,17 @@ namespace SelraRex
             {
                 Log("DB_DO_Systems_Users    : " + e.Message);
                 Log("DB_DO_Systems_Users SQL: " + InfoString);
-                DB_DO_Systems_Users_Result_1 = false;
+                result = false;
             }
 
-            return DB_DO_Systems_Users_Result_1;
+            return result;
         }
 
         /// <summary>
         /// Sets Active='0' on every software row of System_Rec's system, committing on success. On
         /// error it returns false before the commit, so the open transaction is left as is.
         /// </summary>
-        public static bool DB_Deatcivate_all_Software()
+        public static bool DB_Deactivate_all_Software()
         {
             var SQL_Command = SQL_Connection.CreateCommand();
             bool DB_Deactivate_all_Software = true;
@@ -377,7 +377,7 @@ namespace SelraRex
             }
             catch (Exception e)
             {
-                Log("DB_Deatcivate_all_Software: " + e.Message);
+                Log("DB_Deactivate_all_Software: " + e.Message);
                 DB_Deactivate_all_Software = false;
                 return DB_Deactivate_all_Software;
             }
@@ -399,7 +399,7 @@ namespace SelraRex
         public static int DB_Do_Software(SW_Rec_Type SW)
         {
             var SQL_Command = SQL_Connection.CreateCommand();
-            int j = -1;
+            int Software_ID = -1;
 
             try
             {
@@ -415,7 +415,7 @@ namespace SelraRex
                 while (SQL_Datareader.Read())
                 {
                     // If several rows match, the last one read wins.
-                    j = Conversions.ToInteger(SQL_Datareader[0]);
+                    Software_ID = Conversions.ToInteger(SQL_Datareader[0]);
                 }
                 SQL_Datareader.Close();
             }
@@ -426,7 +426,7 @@ namespace SelraRex
             }
 
             // Manufacturer and Software rows are written only when the first lookup found nothing.
-            if (j == -1)
+            if (Software_ID == -1)
             {
                 try
                 {
@@ -484,7 +484,7 @@ namespace SelraRex
                     SQL_Datareader = SQL_Command.ExecuteReader();
                     while (SQL_Datareader.Read())
                     {
-                        j = Conversions.ToInteger(SQL_Datareader[0]);
+                        Software_ID = Conversions.ToInteger(SQL_Datareader[0]);
                     }
                     SQL_Datareader.Close();
                 }
@@ -495,9 +495,9 @@ namespace SelraRex
                 }
             }
 
-            // The commit below runs even when j is still -1, that is, when the read-back found no
-            // row.
-            int result = j;
+            // The commit below runs even when Software_ID is still -1, that is, when the read-back
+            // found no row.
+            int result = Software_ID;
 
             SQL_Transaction.Commit();
             SQL_Transaction = SQL_Connection.BeginTransaction(IsolationLevel.Snapshot);
@@ -511,7 +511,7 @@ namespace SelraRex
         public static int DB_Do_Systems_Software(SW_Rec_Type SW, int Systems_ID)
         {
             var SQL_Command = SQL_Connection.CreateCommand();
-            int j = -1;
+            int Systems_Software_ID = -1;
 
             if (!string.IsNullOrEmpty(SW.Profile))
             {
@@ -534,7 +534,7 @@ namespace SelraRex
             {
                 try
                 {
-                    // Setting Active='1' re-marks software that DB_Deatcivate_all_Software
+                    // Setting Active='1' re-marks software that DB_Deactivate_all_Software
                     // cleared. Rows not seen in this scan stay at '0'. First_ScanTime is set only
                     // on insert.
                     string InfoString = "UPDATE Systems_Software SET Last_ScanTime=@ScanTime,InstallDate=@InstallDate,InstallLocation=@InstallLocation,InstallSource=@InstallSource,LocalInstallSource=@LocalInstallSource,UninstallString=@UninstallString,Profile=@Profile,Active='1'  WHERE (Systems_ID='" + Systems_ID.ToString() + "' AND Software_ID='" + SW.Software_ID.ToString() + "') IF @@ROWCOUNT=0  INSERT INTO Systems_Software (Systems_ID,Software_ID,First_ScanTime,Last_ScanTime,InstallDate,InstallLocation,InstallSource,LocalInstallSource,UninstallString,Profile,Active)  VALUES ('" + Systems_ID.ToString() + "','" + SW.Software_ID.ToString() + "',@ScanTime,@ScanTime,@InstallDate,@InstallLocation,@InstallSource,@LocalInstallSource,@UninstallString,@Profile,'1' )";
@@ -558,15 +558,15 @@ namespace SelraRex
                     SQL_Datareader = SQL_Command.ExecuteReader();
                     while (SQL_Datareader.Read())
                     {
-                        j = Conversions.ToInteger(SQL_Datareader[0]);
+                        Systems_Software_ID = Conversions.ToInteger(SQL_Datareader[0]);
                     }
                     SQL_Datareader.Close();
                 }
                 catch (Exception e)
                 {
                     Log("DB_DO_Systems_Software: " + e.Message);
-                    j = 0;
-                    return j;
+                    Systems_Software_ID = 0;
+                    return Systems_Software_ID;
                 }
             }
             else
@@ -593,22 +593,22 @@ namespace SelraRex
                     SQL_Datareader = SQL_Command.ExecuteReader();
                     while (SQL_Datareader.Read())
                     {
-                        j = Conversions.ToInteger(SQL_Datareader[0]);
+                        Systems_Software_ID = Conversions.ToInteger(SQL_Datareader[0]);
                     }
                     SQL_Datareader.Close();
                 }
                 catch (Exception e)
                 {
                     Log("DB_DO_Systems_Software: " + e.Message);
-                    j = 0;
-                    return j;
+                    Systems_Software_ID = 0;
+                    return Systems_Software_ID;
                 }
             }
 
             SQL_Transaction.Commit();
             SQL_Transaction = SQL_Connection.BeginTransaction(IsolationLevel.Snapshot);
 
-            return j;
+            return Systems_Software_ID;
         }
     }
 }

@@ -55,16 +55,16 @@ namespace SelraRex
 							data2 = reader.ReadBytes(1000000);
 							reader.Close();
 						}
-						X509Certificate2 ClientCert = new X509Certificate2(data2);
+						X509Certificate2 CACert = new X509Certificate2(data2);
 						// Only a self-signed CA certificate goes into the trusted root store.
-						X509BasicConstraintsExtension Constraints = ClientCert.Extensions["2.5.29.19"] as X509BasicConstraintsExtension;
-						if (Constraints == null || !Constraints.CertificateAuthority || ClientCert.SubjectName.Name != ClientCert.IssuerName.Name)
-							throw new System.Security.Cryptography.CryptographicException("Not a root CA certificate: " + ClientCert.Subject);
+						X509BasicConstraintsExtension Constraints = CACert.Extensions["2.5.29.19"] as X509BasicConstraintsExtension;
+						if (Constraints == null || !Constraints.CertificateAuthority || CACert.SubjectName.Name != CACert.IssuerName.Name)
+							throw new System.Security.Cryptography.CryptographicException("Not a root CA certificate: " + CACert.Subject);
 						X509Store CertStore = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
 						CertStore.Open(OpenFlags.ReadWrite);
 						try
 						{
-							CertStore.Add(ClientCert);
+							CertStore.Add(CACert);
 							Module1.Log("Import CA Root certificate OK");
 							success = true;
 						}

@@ -77,7 +77,7 @@ namespace SelraRex
             try
             {
                 Log("Starting SOLMEREN-Inventory 9.3");
-                System.Net.ServicePointManager.ServerCertificateValidationCallback = AcceptAllCertifications;
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = AcceptValidCertificates;
                 // System_Rec is reset to empty values so that logging and schedule code see no
                 // leftover data; each inventory case below creates a new record anyway.
                 System_Rec.ChassisType = "";
@@ -497,7 +497,7 @@ namespace SelraRex
                                         // Every software entry is marked inactive before the
                                         // current list is written, so entries that were not found
                                         // again stay inactive.
-                                        DB_Deatcivate_all_Software();
+                                        DB_Deactivate_all_Software();
                                         DB_SW_do();
                                         DB_do();
                                         SQL_Transaction.Commit();

@@ -355,20 +355,20 @@ namespace SelraRex
                             RegCloseKey((IntPtr)Handle);
                         }
                     }
-                    StringCollection UserKeys32 = new StringCollection();
-                    UserKeys32.Clear();
+                    StringCollection UserNativeKeys = new StringCollection();
+                    UserNativeKeys.Clear();
                     // Second per-user pass, over the native Uninstall key of the same hive.
                     Handle = Get_Reg_Handle(HKEY_USERS, User_Key + "\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall", KEY_EXECUTE, false);
                     if (Handle != 0)
                     {
-                        UserKeys32 = Enum_Reg_Keys(Handle);
+                        UserNativeKeys = Enum_Reg_Keys(Handle);
                     }
                     RegCloseKey((IntPtr)Handle);
-                    StringEnumerator enumerator32 = UserKeys32.GetEnumerator();
-                    while (enumerator32.MoveNext())
+                    StringEnumerator enumeratorNative = UserNativeKeys.GetEnumerator();
+                    while (enumeratorNative.MoveNext())
                     {
-                        var User32 = enumerator32.Current;
-                        Handle = Get_Reg_Handle(HKEY_USERS, User_Key + "\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\" + User32, KEY_EXECUTE, false);
+                        var NativeKey = enumeratorNative.Current;
+                        Handle = Get_Reg_Handle(HKEY_USERS, User_Key + "\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\" + NativeKey, KEY_EXECUTE, false);
                         if (Get_Reg_Val(Handle, "DisplayName").Length > 1)
                         {
                             SW_Rec.DisplayName = "";
@@ -398,9 +398,9 @@ namespace SelraRex
                             SW_Rec.Software_ID = 0;
                             SW_Rec.Systems_Software_ID = 0;
                             SW_Rec.UninstallString = "";
-                            if (IsProductCode(User32))
+                            if (IsProductCode(NativeKey))
                             {
-                                SW_Rec.ProductCode = User32;
+                                SW_Rec.ProductCode = NativeKey;
                             }
                             else
                             {
@@ -472,13 +472,12 @@ namespace SelraRex
             // with a null DisplayName, which would throw on ToUpper during the sort.
             SW_Rec_Array = ((SW_Rec_Type[])Microsoft.VisualBasic.CompilerServices.Utils.CopyArray((Array)SW_Rec_Array, new SW_Rec_Type[checked(checked(unchecked(SW_Rec_Array.Length) + 1) - 1 + 1)]));
             SW_Rec_Array[checked(unchecked(SW_Rec_Array.Length) - 1)] = SW_Rec;
-            bool Swapped;
-            // Bubble sort, case-insensitive by upper-casing DisplayName. Swapped here means "no
-            // swap happened": the loop repeats until a full pass leaves the order unchanged. Equal
-            // names keep their relative order.
+            bool Sorted;
+            // Bubble sort, case-insensitive by upper-casing DisplayName: the loop repeats until a
+            // full pass leaves the order unchanged. Equal names keep their relative order.
             do
             {
-                Swapped = true;
+                Sorted = true;
                 // Compares each adjacent pair (num-1, num) from 1 to Length-1. A single-element
                 // array makes no comparisons and ends after one pass.
                 int cnt = checked(unchecked(SW_Rec_Array.Length) - 1);
@@ -490,12 +489,12 @@ namespace SelraRex
                         SW_Rec = SW_Rec_Array[checked(num - 1)];
                         SW_Rec_Array[checked(num - 1)] = SW_Rec_Array[num];
                         SW_Rec_Array[num] = SW_Rec;
-                        Swapped = false;
+                        Sorted = false;
                     }
                     num = checked(num + 1);
                 }
             }
-            while (!Swapped);
+            while (!Sorted);
             Log("End Enumerate installed Software");
         }
         /// <summary>

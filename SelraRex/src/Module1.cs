@@ -290,9 +290,9 @@ namespace SelraRex
             int Last_DLL_Error = 0;
             // An empty name means the local system, as null does; Mono cannot pass a null VBByRefStr.
             string lpSystemName = "";
-            LUID testValue = new LUID();
+            LUID PrivilegeLuid = new LUID();
             string xprivName = PrivName;
-            if (!LookupPrivilegeValue(ref lpSystemName, ref xprivName, ref testValue))
+            if (!LookupPrivilegeValue(ref lpSystemName, ref xprivName, ref PrivilegeLuid))
             {
                 Last_DLL_Error = Marshal.GetLastWin32Error();
                 throw new Win32Exception(Last_DLL_Error, "LookupPrivilegeValue failed with error " + Last_DLL_Error + ".");
@@ -320,7 +320,7 @@ namespace SelraRex
             try
             {
                 LUID_AND_ATTRIBUTES la1 = new LUID_AND_ATTRIBUTES();
-                la1.Luid = testValue;
+                la1.Luid = PrivilegeLuid;
                 la1.Attributes = SE_PRIVILEGE_ENABLED;
                 NewPrivileges = new TOKEN_PRIVILEGES();
                 NewPrivileges.PrivilegeCount = 1;
@@ -366,7 +366,7 @@ namespace SelraRex
             SQL_DB_Server_Name = Get_Ini(Product_Information, Product_Information_SQL_DB, "SOLMEREN-Deploy", Get_System_Ini());
             SQL_Authentication = Get_Ini(Product_Information, Product_Information_SQL_Authentication, "SQL", Get_System_Ini());
             SQL_User_Name = Get_Ini(Product_Information, Product_Information_SQL_UserName, "SOLMEREN-Deploy", Get_System_Ini());
-            SQL_Password = Crypto.ah.DecryptTripleDES(Get_Ini(Product_Information, Product_Information_SQL_Password, "SOLMEREN-Deploy", Get_System_Ini()), "<TRIPLE_DES_KEY>");
+            SQL_Password = Crypto.Cipher.DecryptTripleDES(Get_Ini(Product_Information, Product_Information_SQL_Password, "SOLMEREN-Deploy", Get_System_Ini()), "<TRIPLE_DES_KEY>");
             if (SQL_Password == "0")
                 SQL_ADOString = "";
             else if (SQL_Authentication == "SQL")
@@ -378,24 +378,24 @@ namespace SelraRex
 
         public static SW_Rec_Type Empty_Software_Rec()
         {
-            SW_Rec_Type arg_rtnval = new SW_Rec_Type();
-            arg_rtnval.Profile = "";
-            arg_rtnval.Manufacturers_ID = 0;
-            arg_rtnval.Software_ID = 0;
-            arg_rtnval.Systems_Software_ID = 0;
-            arg_rtnval.ParentName = "";
-            arg_rtnval.ProductCode = "";
-            arg_rtnval.Publisher = "";
-            arg_rtnval.DisplayName = "";
-            arg_rtnval.DisplayVersion = "";
-            arg_rtnval.InstallDate = "";
-            arg_rtnval.InstallLocation = "";
-            arg_rtnval.InstallSource = "";
-            arg_rtnval.LocalInstallSource = "";
-            arg_rtnval.UninstallString = "";
-            arg_rtnval.IsUpdate = '0';
-            arg_rtnval.IsSystemComponent = '0';
-            return arg_rtnval;
+            SW_Rec_Type SW_Rec = new SW_Rec_Type();
+            SW_Rec.Profile = "";
+            SW_Rec.Manufacturers_ID = 0;
+            SW_Rec.Software_ID = 0;
+            SW_Rec.Systems_Software_ID = 0;
+            SW_Rec.ParentName = "";
+            SW_Rec.ProductCode = "";
+            SW_Rec.Publisher = "";
+            SW_Rec.DisplayName = "";
+            SW_Rec.DisplayVersion = "";
+            SW_Rec.InstallDate = "";
+            SW_Rec.InstallLocation = "";
+            SW_Rec.InstallSource = "";
+            SW_Rec.LocalInstallSource = "";
+            SW_Rec.UninstallString = "";
+            SW_Rec.IsUpdate = '0';
+            SW_Rec.IsSystemComponent = '0';
+            return SW_Rec;
         }
 
         public static bool DB_Connect()

@@ -104,16 +104,16 @@ namespace ValteNor
 
                 HttpWebResponse WebResp;
                 System.IO.Stream RespStream;
-                string targetURI;
+                string responseStatus;
 
                 // Statuses other than success make GetResponse throw, which is caught by the outer
                 // handler and returns false.
                 WebResp = (HttpWebResponse)WebReq.GetResponse();
                 RespStream = WebResp.GetResponseStream();
-                targetURI = WebResp.StatusDescription;
+                responseStatus = WebResp.StatusDescription;
 
                 // StatusDescription is compared to "OK" without regard to case.
-                if (Operators.CompareString(targetURI, "OK", true) == 0)
+                if (Operators.CompareString(responseStatus, "OK", true) == 0)
                 {
                     Log("Status OK received");
 
@@ -125,11 +125,11 @@ namespace ValteNor
                         // Errors during removal are ignored and installation still goes ahead.
                         store.Open ( OpenFlags.ReadWrite );
 
-                        foreach (X509Certificate2 x5099 in store.Certificates)
+                        foreach (X509Certificate2 cert in store.Certificates)
                         {
-                            if (x5099.Issuer.StartsWith("CN=SOLMEREN-Deploy-") == true)
+                            if (cert.Issuer.StartsWith("CN=SOLMEREN-Deploy-") == true)
                             {
-                                store.Remove(x5099);
+                                store.Remove(cert);
                             }
                         }
                     }
@@ -193,7 +193,7 @@ namespace ValteNor
                 }
                 else
                 {
-                    Log("Https request status " + targetURI);
+                    Log("Https request status " + responseStatus);
                     WebResp.Close();
 
                 }
