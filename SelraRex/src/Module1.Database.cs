@@ -30,7 +30,6 @@ namespace SelraRex
             // "0" means not found. Any other value is taken as an existing ID, and the insert is
             // skipped.
             string Manufacturer_ID = "0";
-            string tmpValue = "0";
             AddSqlParameter(SQL_Command, "@Manufacturer_Name", Manufacturer_Name);
             try // Get Manufacturer
             {
@@ -82,13 +81,12 @@ namespace SelraRex
                     ProjectData.ClearProjectError();
                 }
             }
-            tmpValue = Manufacturer_ID;
             // Commits everything done so far on the shared transaction, including work by the
             // caller. Callers that build on this ID therefore see it committed before their own
             // write.
             Module1.SQL_Transaction.Commit();
             Module1.SQL_Transaction = Module1.SQL_Connection.BeginTransaction(IsolationLevel.Snapshot);
-            return tmpValue;
+            return Manufacturer_ID;
         }
         /// <summary>
         /// Creates or updates a task by name and returns its ID as a string, or "0" on failure. On
@@ -129,7 +127,7 @@ namespace SelraRex
             {
                 ProjectData.SetProjectError(ex);
                 Module1.Log("DB_DO_Tasks: " + ex.Message);
-                Tasks_ID = Conversions.ToString(0);
+                Tasks_ID = "0";
                 ProjectData.ClearProjectError();
                 return Tasks_ID;
             }
@@ -146,7 +144,7 @@ namespace SelraRex
             SqlCommand SQL_Command = Module1.SQL_Connection.CreateCommand();
             string OS_ID = "0";
             // This value only matters if the insert branch runs. It is logged nowhere on failure.
-            string SQL_Text = Conversions.ToString(0);
+            string SQL_Text = "0";
             AddSqlParameter(SQL_Command, "@OSName", OSName);
             AddSqlParameter(SQL_Command, "@ServicePack", ServicePack);
             AddSqlParameter(SQL_Command, "@OSArchitecture", OSArchitecture);
@@ -214,7 +212,7 @@ namespace SelraRex
             {
                 ProjectData.SetProjectError(ex);
                 Module1.Log("DB_DO_OperatingSystems: " + ex.Message);
-                OS_ID = Conversions.ToString(0);
+                OS_ID = "0";
                 ProjectData.ClearProjectError();
                 // Returns before the commit, so a failed lookup leaves the transaction open.
                 return OS_ID;
@@ -251,8 +249,7 @@ namespace SelraRex
                     // is committed before the system row is written. A failed lookup yields "0" as
                     // the foreign key, not an error.
                     string Manufacturer_ID = Module1.DB_DO_Manufacturers(Module1.System_Rec.Manufacturer_Name);
-                    string OSID = Conversions.ToString(0);
-                    OSID = Module1.DB_DO_OperatingSystems(Module1.System_Rec.OperatingSystem, Module1.System_Rec.ServicePack, Module1.System_Rec.OSArchitecture, Module1.System_Rec.OSVersion, Module1.System_Rec.OSReleaseID);
+                    string OSID = Module1.DB_DO_OperatingSystems(Module1.System_Rec.OperatingSystem, Module1.System_Rec.ServicePack, Module1.System_Rec.OSArchitecture, Module1.System_Rec.OSVersion, Module1.System_Rec.OSReleaseID);
                     SQL_Text = "UPDATE [Systems] SET ChassisType=@ChassisType,Manufacturers_ID=@Manufacturers_ID,OperatingSystems_ID =@OperatingSystems_ID,Serial=@Serial,Model=@Model,IEVersion=@IEVersion,Version=@Version,Memory=@Memory,MemoryMax=@MemoryMax,MemoryBanks=@MemoryBanks,MemoryBanks_Used=@MemoryBanks_Used,MemoryBanks_Free=@MemoryBanks_Free,OperatingSystem=@OperatingSystem,OSArchitecture=@OSArchitecture,ServicePack=@ServicePack,Last_ScanTime='" + DateTime.Now.ToString("yyyy-MM-dd HH':'mm':'ss") + "' WHERE SystemName = @SystemName IF @@ROWCOUNT=0 Begin INSERT INTO Purchases (Date, Purchaser, Units, CostTotal, WarrantyMonths) VALUES ('" + DateTime.Now.ToString("yyyy-MM-dd HH':'mm':'ss") + "' , 'SOLMEREN-Deploy Scan','1','0','36')INSERT INTO Systems (Purchases_ID, SystemName,ChassisType,Manufacturers_ID,OperatingSystems_ID,Serial,Model,IEVersion,Version,Memory,MemoryMax,MemoryBanks,MemoryBanks_Used,MemoryBanks_Free,OperatingSystem,OSArchitecture,ServicePack,First_ScanTime,Last_ScanTime) VALUES (@@IDENTITY,@SystemName,@ChassisType,@Manufacturers_ID,@OperatingSystems_ID,@Serial,@Model,@IEVersion,@Version,@Memory,@MemoryMax,@MemoryBanks,@MemoryBanks_Used,@MemoryBanks_Free,@OperatingSystem,@OSArchitecture,@ServicePack,'" + DateTime.Now.ToString("yyyy-MM-dd HH':'mm':'ss") + "','" + DateTime.Now.ToString("yyyy-MM-dd HH':'mm':'ss") + "') End";
                     AddSqlParameter(SQL_Command, "@ChassisType", Module1.System_Rec.ChassisType);
                     AddSqlParameter(SQL_Command, "@Manufacturers_ID", Manufacturer_ID);
@@ -273,8 +270,7 @@ namespace SelraRex
                 else
                 {
                     string Manufacturer_ID = Module1.DB_DO_Manufacturers(Module1.System_Rec.Manufacturer_Name);
-                    string OSID = Conversions.ToString(0);
-                    OSID = Module1.DB_DO_OperatingSystems(Module1.System_Rec.OperatingSystem, Module1.System_Rec.ServicePack, Module1.System_Rec.OSArchitecture, Module1.System_Rec.OSVersion, Module1.System_Rec.OSReleaseID);
+                    string OSID = Module1.DB_DO_OperatingSystems(Module1.System_Rec.OperatingSystem, Module1.System_Rec.ServicePack, Module1.System_Rec.OSArchitecture, Module1.System_Rec.OSVersion, Module1.System_Rec.OSReleaseID);
                     // "MISSING" is the marker for a description not found during the scan. Only
                     // then is it fetched through DB_Get_AD_Description.
                     if (Operators.CompareString(Module1.System_Rec.AD_Description, "MISSING", false) == 0)
@@ -405,8 +401,7 @@ namespace SelraRex
         /// </summary>
         public static bool AcceptValidCertificates(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            bool result = sslPolicyErrors == SslPolicyErrors.None;
-            return result;
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
     }
 }

@@ -199,7 +199,6 @@ namespace SelraRex
                 {
                 }
                 SQL_Datareader.Close();
-                SQL_Datareader.Close();
             }
             catch (Exception e)
             {
@@ -222,8 +221,7 @@ namespace SelraRex
             {
                 // A Deadline that does not parse exactly against the pattern is blanked before it
                 // reaches the INSERT. WU is passed by ref, so the caller sees the blank too.
-                var tempYyyymmdd = "yyyyMMdd";
-                if (!DateTime.TryParseExact(WU.Deadline, tempYyyymmdd, new CultureInfo("en-US"), DateTimeStyles.None, out _))
+                if (!DateTime.TryParseExact(WU.Deadline, "yyyyMMdd", new CultureInfo("en-US"), DateTimeStyles.None, out _))
                 {
                     WU.Deadline = "";
                 }
@@ -422,7 +420,7 @@ namespace SelraRex
             catch (Exception e)
             {
                 Log("DB_DO_Software: " + e.Message);
-                return -1; ;
+                return -1;
             }
 
             // Manufacturer and Software rows are written only when the first lookup found nothing.
@@ -497,11 +495,9 @@ namespace SelraRex
 
             // The commit below runs even when Software_ID is still -1, that is, when the read-back
             // found no row.
-            int result = Software_ID;
-
             SQL_Transaction.Commit();
             SQL_Transaction = SQL_Connection.BeginTransaction(IsolationLevel.Snapshot);
-            return result;
+            return Software_ID;
         }
 
         /// <summary>
@@ -522,8 +518,7 @@ namespace SelraRex
                 }
             }
 
-            var temp = "yyyyMMdd";
-            if (!DateTime.TryParseExact(SW.InstallDate, temp, new CultureInfo("en-US"), DateTimeStyles.None, out _))
+            if (!DateTime.TryParseExact(SW.InstallDate, "yyyyMMdd", new CultureInfo("en-US"), DateTimeStyles.None, out _))
             {
                 SW.InstallDate = "";
             }
@@ -565,8 +560,7 @@ namespace SelraRex
                 catch (Exception e)
                 {
                     Log("DB_DO_Systems_Software: " + e.Message);
-                    Systems_Software_ID = 0;
-                    return Systems_Software_ID;
+                    return 0;
                 }
             }
             else
@@ -600,8 +594,7 @@ namespace SelraRex
                 catch (Exception e)
                 {
                     Log("DB_DO_Systems_Software: " + e.Message);
-                    Systems_Software_ID = 0;
-                    return Systems_Software_ID;
+                    return 0;
                 }
             }
 

@@ -29,9 +29,7 @@ namespace SelraRex
             }
 
 
-            string format = "yyyyMMdd";
-
-            if ((!DateTime.TryParseExact(SW.InstallDate, format, new CultureInfo("en-US"), DateTimeStyles.None, out DateTime result)))
+            if ((!DateTime.TryParseExact(SW.InstallDate, "yyyyMMdd", new CultureInfo("en-US"), DateTimeStyles.None, out _)))
             {
                 SW.InstallDate = "";
             }
@@ -122,9 +120,8 @@ namespace SelraRex
                 catch (Exception ex)
                 {
                     ProjectData.SetProjectError(ex);
-                    Exception err = ex;
                     Systems_Software_Updates_ID = -1;
-                    Log("DB_Do_Systems_Software_Updates: " + err.Message);
+                    Log("DB_Do_Systems_Software_Updates: " + ex.Message);
                     ProjectData.ClearProjectError();
                 }
             }
@@ -218,9 +215,8 @@ namespace SelraRex
                 catch (Exception ex)
                 {
                     ProjectData.SetProjectError(ex);
-                    Exception err = ex;
                     Systems_Software_Updates_ID = -1;
-                    Log("DB_Do_Systems_Software_Updates: " + err.Message);
+                    Log("DB_Do_Systems_Software_Updates: " + ex.Message);
                     ProjectData.ClearProjectError();
                 }
             }

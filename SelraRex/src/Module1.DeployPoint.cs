@@ -17,7 +17,6 @@ namespace SelraRex
 	{
 		public static bool DP_CAReq()
 		{
-			bool dP_CAReq;
 			bool success = false;
 			if (Operators.CompareString(DP_URL, "", false) != 0)
 			{
@@ -39,7 +38,7 @@ namespace SelraRex
 					request.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequired;
 					request.Method = "POST";
 					request.ContentType = "application/x-www-form-urlencoded";
-					request.ContentLength = (long)data.Length;
+					request.ContentLength = data.Length;
 					Stream stream = request.GetRequestStream();
 					stream.Write(data, 0, data.Length);
 					stream.Close();
@@ -72,9 +71,8 @@ namespace SelraRex
 						{
 							ProjectData.SetProjectError(ex);
 							Module1.Log("Import CA Root certificate Error: " + ex.Message);
-							dP_CAReq = false;
 							ProjectData.ClearProjectError();
-							return dP_CAReq;
+							return false;
 						}
 						finally
 						{
@@ -96,13 +94,11 @@ namespace SelraRex
 					ProjectData.ClearProjectError();
 				}
 			}
-			dP_CAReq = success;
-			return dP_CAReq;
+			return success;
 		}
 
 		public static bool DP_CertReq()
 		{
-			bool dP_CertReq;
 			bool success = false;
 			if (Operators.CompareString(DP_URL, "", false) != 0 & Operators.CompareString(X500Name, "", false) != 0)
 			{
@@ -131,7 +127,7 @@ namespace SelraRex
 					request.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequired;
 					request.Method = "POST";
 					request.ContentType = "application/x-www-form-urlencoded";
-					request.ContentLength = (long)data.Length;
+					request.ContentLength = data.Length;
 					Stream stream = request.GetRequestStream();
 					stream.Write(data, 0, data.Length);
 					stream.Close();
@@ -161,9 +157,8 @@ namespace SelraRex
 						{
 							ProjectData.SetProjectError(ex);
 							Module1.Log("Import client certificate Error: " + ex.Message);
-							dP_CertReq = false;
 							ProjectData.ClearProjectError();
-							return dP_CertReq;
+							return false;
 						}
 						finally
 						{
@@ -185,13 +180,11 @@ namespace SelraRex
 					ProjectData.ClearProjectError();
 				}
 			}
-			dP_CertReq = success;
-			return dP_CertReq;
+			return success;
 		}
 
 		public static bool DP_File_Get(string Path, string Destination)
 		{
-			bool dP_File_Get;
 			bool success = false;
 			string TempPath = System.IO.Path.GetTempPath();
 			Guid guid = Guid.NewGuid();
@@ -219,13 +212,12 @@ namespace SelraRex
 					request.Credentials = CredentialCache.DefaultCredentials;
 					request.Method = "POST";
 					request.ContentType = "application/x-www-form-urlencoded";
-					request.ContentLength = (long)data.Length;
+					request.ContentLength = data.Length;
 					Stream stream = request.GetRequestStream();
 					stream.Write(data, 0, data.Length);
 					stream.Close();
 					var response = request.GetResponse() as HttpWebResponse;
 					Stream responseStream = response.GetResponseStream();
-					string responseStatus = response.StatusDescription;
 					Directory.CreateDirectory(TempDirName);
 					byte[] buff = new byte[16346];
 					using (FileStream fs = new FileStream(TempDirName + "\\PayLoad.Zip", FileMode.Create, FileAccess.Write, FileShare.None))
@@ -267,13 +259,11 @@ namespace SelraRex
 					}
 				}
 			}
-			dP_File_Get = success;
-			return dP_File_Get;
+			return success;
 		}
 
 		public static bool DP_File_Put(string Path, string Destination)
 		{
-			bool dP_File_Put;
 			bool success = false;
 			if (Operators.CompareString(DP_URL, "", false) != 0)
 			{
@@ -299,13 +289,10 @@ namespace SelraRex
 					MetaData.UserName = Environment.UserName;
 					MetaData.DomainName = Environment.UserDomainName;
 					MetaData.Destination = Destination;
-					object NewVariable = MetaData;
-					string MetaData_XML = XML.structToXML(ref NewVariable);
-					object returnedValue = NewVariable;
-					MetaData = ((returnedValue != null) ? ((Module1.FileMetaData_Structure_Type)returnedValue) : default(Module1.FileMetaData_Structure_Type));
-					string MetaContent = MetaData_XML;
+					object Record = MetaData;
+					string MetaData_XML = XML.structToXML(ref Record);
 					string MetaName = TempDirName + "\\Meta.Xml";
-					MyProject.Computer.FileSystem.WriteAllText(MetaName, MetaContent, true);
+					MyProject.Computer.FileSystem.WriteAllText(MetaName, MetaData_XML, true);
                     using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile())
                     {
                         zip.AddFile(MetaName, "\\");
@@ -315,7 +302,6 @@ namespace SelraRex
 					string formDataBoundary = "----------------------------" + DateTime.Now.Ticks.ToString("x");
 					byte[] boundaryBytes = Encoding.UTF8.GetBytes("\r\n--" + formDataBoundary + "\r\n");
 					byte[] endBoundaryBytes = Encoding.UTF8.GetBytes("\r\n--" + formDataBoundary + "--\r\n");
-					byte[] boundaryBytes2 = Encoding.ASCII.GetBytes("--" + formDataBoundary + "\r\n");
 					var request = WebRequest.Create(PostUrl) as HttpWebRequest;
 					request.Headers.Add("SystemName", SystemName);
 					request.Headers.Add("UserName", UserName);
@@ -371,13 +357,11 @@ namespace SelraRex
 					}
 				}
 			}
-			dP_File_Put = success;
-			return dP_File_Put;
+			return success;
 		}
 
 		public static bool DP_WU_Log_Put(string The_Url, X509Certificate2 The_Cert, string LogFileName)
 		{
-			bool dP_WU_Log_Put;
 			bool success = false;
 			if (Operators.CompareString(The_Url, "", false) != 0)
 			{
@@ -411,7 +395,6 @@ namespace SelraRex
 					string formDataBoundary = "----------------------------" + DateTime.Now.Ticks.ToString("x");
 					byte[] boundaryBytes = Encoding.UTF8.GetBytes("\r\n--" + formDataBoundary + "\r\n");
 					byte[] endBoundaryBytes = Encoding.UTF8.GetBytes("\r\n--" + formDataBoundary + "--\r\n");
-					byte[] boundaryBytes2 = Encoding.ASCII.GetBytes("--" + formDataBoundary + "\r\n");
 					var request = WebRequest.Create(The_Url) as HttpWebRequest;
 					request.Headers.Add("Tenant_ID", Module1.Tenant_ID);
 					request.Headers.Add("DomainName", DomainName);
@@ -459,13 +442,11 @@ namespace SelraRex
 					ProjectData.ClearProjectError();
 				}
 			}
-			dP_WU_Log_Put = success;
-			return dP_WU_Log_Put;
+			return success;
 		}
 
 		public static bool DP_SystemAffinity(string The_Url, X509Certificate2 The_Cert, Module1.User_Rec_Type[] UR)
 		{
-			bool dP_SystemAffinity;
 			Module1.Log("Sending System Affinity data to " + The_Url);
 			bool success = false;
 			try
@@ -474,10 +455,8 @@ namespace SelraRex
 				string UserName = Environment.UserName;
 				string DomainName = Module1.Get_ADDomainName();
 				System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
-				object NewVariable = UR;
-				string XML = SelraRex.XML.structToXML(ref NewVariable);
-				UR = (Module1.User_Rec_Type[])NewVariable;
-				string XML2 = XML;
+				object Records = UR;
+				string XML = SelraRex.XML.structToXML(ref Records);
 				UTF8Encoding encoding = new UTF8Encoding();
 				string postData = string.Format("Tenant_ID={0}&DomainName={1}&SystemName={2}&UserName={3}&Now={4}&XML={5}", new object[]
 				{
@@ -486,7 +465,7 @@ namespace SelraRex
 					HttpUtility.UrlEncode(SystemName),
 					HttpUtility.UrlEncode(UserName),
 					DateTime.Now.ToString("yyyy-MM-dd HH':'mm':'ss"),
-					HttpUtility.UrlEncode(XML2)
+					HttpUtility.UrlEncode(XML)
 				});
 				byte[] data = encoding.GetBytes(postData);
 				var request = WebRequest.Create(The_Url) as HttpWebRequest;
@@ -494,13 +473,12 @@ namespace SelraRex
 				request.Credentials = CredentialCache.DefaultCredentials;
 				request.Method = "POST";
 				request.ContentType = "application/x-www-form-urlencoded";
-				request.ContentLength = (long)data.Length;
+				request.ContentLength = data.Length;
 				Stream stream = request.GetRequestStream();
 				stream.Write(data, 0, data.Length);
 				stream.Close();
 				var response = request.GetResponse() as HttpWebResponse;
 				Stream responseStream = response.GetResponseStream();
-				string responseStatus = response.StatusDescription;
 				StreamReader reader = new StreamReader(responseStream);
 				string html = reader.ReadToEnd();
 				success = true;
@@ -513,8 +491,7 @@ namespace SelraRex
 				success = false;
 				ProjectData.ClearProjectError();
 			}
-			dP_SystemAffinity = success;
-			return dP_SystemAffinity;
+			return success;
 		}
 
 		public static string DP_LatestNewsUTC()
@@ -536,13 +513,12 @@ namespace SelraRex
 					request.Credentials = CredentialCache.DefaultCredentials;
 					request.Method = "POST";
 					request.ContentType = "application/x-www-form-urlencoded";
-					request.ContentLength = (long)data.Length;
+					request.ContentLength = data.Length;
 					Stream stream = request.GetRequestStream();
 					stream.Write(data, 0, data.Length);
 					stream.Close();
 					var response = request.GetResponse() as HttpWebResponse;
 					Stream responseStream = response.GetResponseStream();
-					string responseStatus = response.StatusDescription;
 					StreamReader reader = new StreamReader(responseStream);
 					latestNews = reader.ReadToEnd();
 				}
@@ -558,7 +534,6 @@ namespace SelraRex
 
 		public static bool SendSoftwareInventory(string The_Url, X509Certificate2 The_Cert, Module1.SW_Rec_Type[] SW, Module1.Feature_Rec_Type[] FE)
 		{
-			bool dP_SW;
 			bool success = false;
 			Module1.Log("Sending SW inventory data to " + The_Url);
 			try
@@ -567,14 +542,10 @@ namespace SelraRex
 				string SystemName = Environment.MachineName;
 				string UserName = Environment.UserName;
 				string DomainName = Module1.Get_ADDomainName();
-				object NewVariable = SW;
-				string XML = SelraRex.XML.structToXML(ref NewVariable);
-				SW = (Module1.SW_Rec_Type[])NewVariable;
-				string XML2 = XML;
-				NewVariable = FE;
-				XML = SelraRex.XML.structToXML(ref NewVariable);
-				FE = (Module1.Feature_Rec_Type[])NewVariable;
-				string XML3 = XML;
+				object Records = SW;
+				string XML_SW = SelraRex.XML.structToXML(ref Records);
+				Records = FE;
+				string XML_Feature = SelraRex.XML.structToXML(ref Records);
 				Encoding encoding = Encoding.UTF8;
 				string postData = string.Format("Tenant_ID={0}&DomainName={1}&SystemName={2}&UserName={3}&Now={4}&XML_SW={5}&XML_Feature={6}", new object[]
 				{
@@ -583,21 +554,20 @@ namespace SelraRex
 					HttpUtility.UrlEncode(SystemName),
 					HttpUtility.UrlEncode(UserName),
 					DateTime.Now.ToString("yyyy-MM-dd HH':'mm':'ss"),
-					HttpUtility.UrlEncode(XML2),
-					HttpUtility.UrlEncode(XML3)
+					HttpUtility.UrlEncode(XML_SW),
+					HttpUtility.UrlEncode(XML_Feature)
 				});
 				byte[] data = encoding.GetBytes(postData);
 				var request = WebRequest.Create(The_Url) as HttpWebRequest;
 				request.ClientCertificates.Add(The_Cert);
 				request.Method = "POST";
 				request.ContentType = "application/x-www-form-urlencoded; charset=UTF-8";
-				request.ContentLength = (long)data.Length;
+				request.ContentLength = data.Length;
 				Stream stream = request.GetRequestStream();
 				stream.Write(data, 0, data.Length);
 				stream.Close();
 				var response = request.GetResponse() as HttpWebResponse;
 				Stream responseStream = response.GetResponseStream();
-				string responseStatus = response.StatusDescription;
 				StreamReader reader = new StreamReader(responseStream);
 				string html = reader.ReadToEnd();
 				success = true;
@@ -610,13 +580,11 @@ namespace SelraRex
 				success = false;
 				ProjectData.ClearProjectError();
 			}
-			dP_SW = success;
-			return dP_SW;
+			return success;
 		}
 
 		public static bool SendHardwareInventory(string The_Url, X509Certificate2 The_Cert, Module1.System_Rec_Type HW)
 		{
-			bool dP_HW;
 			bool success = false;
 			Module1.Log("Sending HW inventory data to " + The_Url);
 			try
@@ -625,12 +593,8 @@ namespace SelraRex
 				string SystemName = Environment.MachineName;
 				string UserName = Environment.UserName;
 				string DomainName = Module1.Get_ADDomainName();
-				object NewVariable = HW;
-				string XML = SelraRex.XML.structToXML(ref NewVariable);
-				object returnedValue = NewVariable;
-				Module1.System_Rec_Type HW2 = (returnedValue != null) ? ((Module1.System_Rec_Type)returnedValue) : default(Module1.System_Rec_Type);
-				HW = HW2;
-				string XML2 = XML;
+				object Record = HW;
+				string XML = SelraRex.XML.structToXML(ref Record);
 				UTF8Encoding encoding = new UTF8Encoding();
 				string postData = string.Format("Tenant_ID={0}&DomainName={1}&SystemName={2}&UserName={3}&Now={4}&XML_HW={5}", new object[]
 				{
@@ -639,7 +603,7 @@ namespace SelraRex
 					HttpUtility.UrlEncode(SystemName),
 					HttpUtility.UrlEncode(UserName),
 					DateTime.Now.ToString("yyyy-MM-dd HH':'mm':'ss"),
-					HttpUtility.UrlEncode(XML2)
+					HttpUtility.UrlEncode(XML)
 				});
 				byte[] data = encoding.GetBytes(postData);
 				var request = WebRequest.Create(The_Url) as HttpWebRequest;
@@ -647,13 +611,12 @@ namespace SelraRex
 				request.Credentials = CredentialCache.DefaultCredentials;
 				request.Method = "POST";
 				request.ContentType = "application/x-www-form-urlencoded";
-				request.ContentLength = (long)data.Length;
+				request.ContentLength = data.Length;
 				Stream stream = request.GetRequestStream();
 				stream.Write(data, 0, data.Length);
 				stream.Close();
 				var response = request.GetResponse() as HttpWebResponse;
 				Stream responseStream = response.GetResponseStream();
-				string responseStatus = response.StatusDescription;
 				StreamReader reader = new StreamReader(responseStream);
 				string html = reader.ReadToEnd();
 				success = true;
@@ -666,8 +629,7 @@ namespace SelraRex
 				success = false;
 				ProjectData.ClearProjectError();
 			}
-			dP_HW = success;
-			return dP_HW;
+			return success;
 		}
 	}
 }

@@ -14,7 +14,7 @@ namespace SelraRex
             // The log is cleared at start so it only holds the current run; a failure to delete it
             // is ignored.
             try { System.IO.File.Delete(LogFile); }
-            catch (Exception ex) { string msg = ex.Message; }
+            catch (Exception) { }
             string INIFile_SW = Get_Native_ProgramFiles() + @"\abc-deploy\Inventory\SW.Ini";
             string INIFile_HW = Get_Native_ProgramFiles() + @"\abc-deploy\Inventory\HW.Ini";
             string INIFile_WSUS = Get_Native_ProgramFiles() + @"\abc-deploy\Inventory\WSUS.Ini";
@@ -73,7 +73,7 @@ namespace SelraRex
                     }
                 }
             }
-            catch (Exception ex) { string msg = ex.Message; }
+            catch (Exception) { }
             try
             {
                 Log("Starting SOLMEREN-Inventory 9.3");
@@ -86,11 +86,11 @@ namespace SelraRex
                 System_Rec.Manufacturer_Name = "";
                 System_Rec.Model = "";
                 System_Rec.Serial = "";
-                System_Rec.Memory = Conversions.ToString(0);
-                System_Rec.MemoryMax = Conversions.ToString(0);
-                System_Rec.MemoryBanks = Conversions.ToString(0);
-                System_Rec.MemoryBanks_Used = Conversions.ToString(0);
-                System_Rec.MemoryBanks_Free = Conversions.ToString(0);
+                System_Rec.Memory = "0";
+                System_Rec.MemoryMax = "0";
+                System_Rec.MemoryBanks = "0";
+                System_Rec.MemoryBanks_Used = "0";
+                System_Rec.MemoryBanks_Free = "0";
                 System_Rec.Version = "";
                 System_Rec.OperatingSystem = "";
                 System_Rec.ProductKey = "";
@@ -342,7 +342,7 @@ namespace SelraRex
                                                 System.IO.File.Delete(WinDir + @"\" + Guid + ".Fin");
                                                 System.IO.File.Delete(WinDir + @"\" + Guid + ".Log");
                                             }
-                                            catch (Exception ex) { string msg = ex.Message; }
+                                            catch (Exception) { }
                                         }
 
                                         Idx3 += 1;
@@ -434,9 +434,8 @@ namespace SelraRex
                                             DB_Version = DB_Get_Version();
                                             Log("DB Version: " + DB_Version);
                                             System_Rec.Systems_ID = DB_Do_Systems(true);
-                                            foreach (var record in TaskAction_Rec_Array)
+                                            foreach (var taskRec in TaskAction_Rec_Array)
                                             {
-                                                var taskRec = record;
                                                 // Task entries with an empty name are skipped, so
                                                 // they get no task row.
                                                 if (taskRec.TaskName.Trim() != "")

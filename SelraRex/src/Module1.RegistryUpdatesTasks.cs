@@ -32,7 +32,7 @@ namespace SelraRex
 							IntPtr myIntPtr = Marshal.AllocHGlobal(4);
 							Marshal.WriteInt32(myIntPtr, checked((int) Local_Value));
 							// Type 4 is REG_DWORD and the data size is always 4 bytes.
-							long ret = RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 4, myIntPtr, (IntPtr) 4);
+							RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 4, myIntPtr, (IntPtr) 4);
 							Marshal.FreeHGlobal(myIntPtr);
 							break;
 						}
@@ -45,7 +45,7 @@ namespace SelraRex
 							// The unchecked cast keeps only the low 32 bits, so a Long above Int32
 							// range is stored truncated rather than throwing.
 							Marshal.WriteInt32(myIntPtr, (int) Local_Value);
-							long ret =  RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 4, myIntPtr, (IntPtr) 4);
+							RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 4, myIntPtr, (IntPtr) 4);
 							Marshal.FreeHGlobal(myIntPtr);
 							break;
 						}
@@ -66,11 +66,11 @@ namespace SelraRex
 								// The REG_SZ size is given in bytes: two per character, including
 								// the appended null. "ab" plus its null is 3 characters, so 6
 								// bytes.
-								long ret = RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 1, myIntPtr, (IntPtr) checked(Strings.Len(RuntimeHelpers.GetObjectValue(Value)) * 2));
+								RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 1, myIntPtr, (IntPtr) checked(Strings.Len(RuntimeHelpers.GetObjectValue(Value)) * 2));
 
 							} else if (DataType == 7) {
 								// The REG_MULTI_SZ size is in bytes as well, both nulls included.
-								long ret =  RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 7, myIntPtr, (IntPtr) checked(Strings.Len(RuntimeHelpers.GetObjectValue(Value)) * 2));
+								RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 7, myIntPtr, (IntPtr) checked(Strings.Len(RuntimeHelpers.GetObjectValue(Value)) * 2));
 							}
 							Marshal.FreeHGlobal(myIntPtr);
 
@@ -83,11 +83,10 @@ namespace SelraRex
 							//binary
 							
 							byte[] myByte = (byte[]) Value;
-							long myLng = myByte.Length;
 							IntPtr myIntPtr = Marshal.AllocHGlobal(myByte.Length);
 							Marshal.Copy(myByte, 0, myIntPtr, myByte.Length);
 							{
-								long ret = RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 3, myIntPtr, (IntPtr) myLng);
+								RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 3, myIntPtr, (IntPtr) myByte.Length);
 								Marshal.FreeHGlobal(myIntPtr);
 
 								break;
@@ -155,7 +154,7 @@ namespace SelraRex
 			
 			try {
 				long MyReg = Get_Reg_Handle(HKEY_LOCAL_MACHINE, "SOFTWARE\\Policies\\Microsoft\\Windows\\WindowsUpdate\\AU", 2, true);
-				bool Tresult = Set_Reg_Val(MyReg, 4, "UseWuServer", UseWuServer);
+				Set_Reg_Val(MyReg, 4, "UseWuServer", UseWuServer);
 				RegCloseKey((IntPtr) MyReg);
 			} catch (Exception ex) {
 				
@@ -191,9 +190,7 @@ namespace SelraRex
 			string WUServer = "";
 			string WUStatusServer = "";
 			long UseWuServer = -1;
-			string MyGUID = "";
 			string SusClientID = "";
-			string sKey = "";
 			
 			Log("Information about MS updates");
 			
@@ -224,8 +221,7 @@ namespace SelraRex
 					// runs. The service has already reloaded the requested value by then. This
 					// test repeats the outer condition, so it is always true here.
 					if (UseWuServer != ReqUseWuServer) {
-						bool TResult = Set_MSUpdate_Reg(ref UseWuServer);
-						if (!TResult) {
+						if (!Set_MSUpdate_Reg(ref UseWuServer)) {
 							Log("ERROR setting old UseWuServer ");
 						}
 					}
@@ -274,8 +270,8 @@ namespace SelraRex
 
 				foreach (IUpdate currUpdt in updtResult.Updates) {
 					idxUpdt += 1;
-					WU_Array[idxUpdt].WU_ID = Conversions.ToString(0);
-					WU_Array[idxUpdt].Update_ID = Conversions.ToString(0);
+					WU_Array[idxUpdt].WU_ID = "0";
+					WU_Array[idxUpdt].Update_ID = "0";
 					WU_Array[idxUpdt].Revision = "";
 					WU_Array[idxUpdt].MoreInfoUrls = "";
 					WU_Array[idxUpdt].Category = "";
@@ -344,8 +340,7 @@ namespace SelraRex
 						// are ignored so the scan carries on.
 						foreach (IUpdateHistoryEntry MyUpdateHistory in MyUpdateSession.QueryHistory("UpdateID='" + currUpdt.Identity.UpdateID + "'", 0, 100)) {
 							Historyindex = checked( Historyindex + 1);
-							object ObjectArray = WU_Array[idxUpdt].History;
-							WU_Array[idxUpdt].History = (WU_History_Structure_Type[]) Utils.CopyArray((Array) ObjectArray, new WU_History_Structure_Type[Historyindex + 1]);
+							WU_Array[idxUpdt].History = (WU_History_Structure_Type[]) Utils.CopyArray(WU_Array[idxUpdt].History, new WU_History_Structure_Type[Historyindex + 1]);
 							WU_Array[idxUpdt].History[Historyindex].ActionTime = MyUpdateHistory.Date;
 							WU_Array[idxUpdt].History[Historyindex].HResult = Conversions.ToString(MyUpdateHistory.HResult);
 							WU_Array[idxUpdt].History[Historyindex].Operation = (int) MyUpdateHistory.Operation;
@@ -353,7 +348,7 @@ namespace SelraRex
 						}
 					} catch (Exception ex) {
 					}
-					WU_Array = (WU_Structure_Type[]) Utils.CopyArray((Array) WU_Array, new WU_Structure_Type[checked( WU_Array.Length + 1)]);
+					WU_Array = (WU_Structure_Type[]) Utils.CopyArray(WU_Array, new WU_Structure_Type[checked( WU_Array.Length + 1)]);
 				}
 
 				Log("Updates installed: " + NbInstalledPatch.ToString() + " Updates not installed: " + Convert.ToString(updtResult.Updates.Count - NbInstalledPatch));
@@ -451,7 +446,7 @@ namespace SelraRex
 									// record fills it and each later record grows the array by
 									// one.
 									if (!Information.IsNothing(TaskAction_Rec_Array[0].TaskName)) {
-										TaskAction_Rec_Array = (TasksAction_Structure_Type[]) Utils.CopyArray((Array) TaskAction_Rec_Array, new TasksAction_Structure_Type[checked(TaskAction_Rec_Array.Length + 1)]);
+										TaskAction_Rec_Array = (TasksAction_Structure_Type[]) Utils.CopyArray(TaskAction_Rec_Array, new TasksAction_Structure_Type[checked(TaskAction_Rec_Array.Length + 1)]);
 									}
 									TaskAction_Rec_Array[checked(TaskAction_Rec_Array.Length - 1)] = Temp_Tasks;
 								}
@@ -478,11 +473,10 @@ namespace SelraRex
 		
 		public static long Get_Reg_Handle (int Root, string Key, int Access, bool Force64)
 		{
-			bool Switch_64 = Force64;
 			long Handle = default(long);
 			long Ret = default;
 			int tempref_Handle = checked((int) Handle);
-			if (Switch_64) {
+			if (Force64) {
 				Ret = RegOpenKeyEx((IntPtr) Root, ref Key, 0, checked(Access + KEY_WOW64_64KEY), ref tempref_Handle);
 			} else {
 				Ret = RegOpenKeyEx((IntPtr) Root, ref Key, 0,  Access, ref tempref_Handle);

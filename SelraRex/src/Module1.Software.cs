@@ -24,7 +24,7 @@ namespace SelraRex
             // Resets the shared array to one default slot. Slot 0 stays empty, with a null
             // DisplayName, until the first record arrives. Every append below tests that null to
             // decide whether to grow the array or fill slot 0.
-            SW_Rec_Array = ((SW_Rec_Type[])Microsoft.VisualBasic.CompilerServices.Utils.CopyArray((Array)SW_Rec_Array, new SW_Rec_Type[1]));
+            SW_Rec_Array = ((SW_Rec_Type[])Microsoft.VisualBasic.CompilerServices.Utils.CopyArray(SW_Rec_Array, new SW_Rec_Type[1]));
             Log("Enumerate installed Software");
             StringCollection Regx32Keys = new StringCollection();
             StringCollection Regx64Keys = new StringCollection();
@@ -49,8 +49,6 @@ namespace SelraRex
                 }
                 RegCloseKey((IntPtr)Handle);
             }
-            // LogCount is never read after this assignment.
-            int LogCount = 0;
             if (IsWindows64())
             {
                 StringEnumerator enumerator = Regx64Keys.GetEnumerator();
@@ -136,17 +134,17 @@ namespace SelraRex
                             SW_Rec.LocalInstallSource = Get_Reg_Val(Handle, "LocalPackage");
                             RegCloseKey((IntPtr)Handle);
                         }
-                        // Grows the array by one only when slot 0 is already used. The size
-                        // expression reduces to Length + 1. For example, with 3 filled slots the
-                        // new length is 4 and the record goes to index 3. Copying the whole array
-                        // on each append makes the cost quadratic in the number of entries.
-                        if (!Information.IsNothing((object)SW_Rec_Array[0].DisplayName))
+                        // Grows the array by one only when slot 0 is already used. For example,
+                        // with 3 filled slots the new length is 4 and the record goes to index 3.
+                        // Copying the whole array on each append makes the cost quadratic in the
+                        // number of entries.
+                        if (!Information.IsNothing(SW_Rec_Array[0].DisplayName))
                         {
-                            SW_Rec_Array = ((SW_Rec_Type[])Microsoft.VisualBasic.CompilerServices.Utils.CopyArray((Array)SW_Rec_Array, new SW_Rec_Type[checked(checked(unchecked(SW_Rec_Array.Length) + 1) - 1 + 1)]));
+                            SW_Rec_Array = ((SW_Rec_Type[])Microsoft.VisualBasic.CompilerServices.Utils.CopyArray(SW_Rec_Array, new SW_Rec_Type[SW_Rec_Array.Length + 1]));
                         }
                         // SW_Rec is a struct, so this stores a copy. Reusing SW_Rec for the next
                         // key does not change stored entries.
-                        SW_Rec_Array[checked(unchecked(SW_Rec_Array.Length) - 1)] = SW_Rec;
+                        SW_Rec_Array[SW_Rec_Array.Length - 1] = SW_Rec;
                     }
                     else
                     {
@@ -222,11 +220,11 @@ namespace SelraRex
                         SW_Rec.LocalInstallSource = Get_Reg_Val(Handle, "LocalPackage");
                         RegCloseKey((IntPtr)Handle);
                     }
-                    if (!Information.IsNothing((object)SW_Rec_Array[0].DisplayName))
+                    if (!Information.IsNothing(SW_Rec_Array[0].DisplayName))
                     {
-                        SW_Rec_Array = ((SW_Rec_Type[])Microsoft.VisualBasic.CompilerServices.Utils.CopyArray((Array)SW_Rec_Array, new SW_Rec_Type[checked(checked(unchecked(SW_Rec_Array.Length) + 1) - 1 + 1)]));
+                        SW_Rec_Array = ((SW_Rec_Type[])Microsoft.VisualBasic.CompilerServices.Utils.CopyArray(SW_Rec_Array, new SW_Rec_Type[SW_Rec_Array.Length + 1]));
                     }
-                    SW_Rec_Array[checked(unchecked(SW_Rec_Array.Length) - 1)] = SW_Rec;
+                    SW_Rec_Array[SW_Rec_Array.Length - 1] = SW_Rec;
                 }
                 else
                 {
@@ -344,11 +342,11 @@ namespace SelraRex
                             RegCloseKey((IntPtr)Handle);
                             // Same append rule as above. The first record of the whole run fills
                             // slot 0.
-                            if (!Information.IsNothing((object)SW_Rec_Array[0].DisplayName))
+                            if (!Information.IsNothing(SW_Rec_Array[0].DisplayName))
                             {
-                                SW_Rec_Array = ((SW_Rec_Type[])Microsoft.VisualBasic.CompilerServices.Utils.CopyArray((Array)SW_Rec_Array, new SW_Rec_Type[checked(checked(unchecked(SW_Rec_Array.Length) + 1) - 1 + 1)]));
+                                SW_Rec_Array = ((SW_Rec_Type[])Microsoft.VisualBasic.CompilerServices.Utils.CopyArray(SW_Rec_Array, new SW_Rec_Type[SW_Rec_Array.Length + 1]));
                             }
-                            SW_Rec_Array[checked(unchecked(SW_Rec_Array.Length) - 1)] = SW_Rec;
+                            SW_Rec_Array[SW_Rec_Array.Length - 1] = SW_Rec;
                         }
                         else
                         {
@@ -435,11 +433,11 @@ namespace SelraRex
                                 SW_Rec.IsSystemComponent = '0';
                             }
                             RegCloseKey((IntPtr)Handle);
-                            if (!Information.IsNothing((object)SW_Rec_Array[0].DisplayName))
+                            if (!Information.IsNothing(SW_Rec_Array[0].DisplayName))
                             {
-                                SW_Rec_Array = ((SW_Rec_Type[])Microsoft.VisualBasic.CompilerServices.Utils.CopyArray((Array)SW_Rec_Array, new SW_Rec_Type[checked(checked(unchecked(SW_Rec_Array.Length) + 1) - 1 + 1)]));
+                                SW_Rec_Array = ((SW_Rec_Type[])Microsoft.VisualBasic.CompilerServices.Utils.CopyArray(SW_Rec_Array, new SW_Rec_Type[SW_Rec_Array.Length + 1]));
                             }
-                            SW_Rec_Array[checked(unchecked(SW_Rec_Array.Length) - 1)] = SW_Rec;
+                            SW_Rec_Array[SW_Rec_Array.Length - 1] = SW_Rec;
                         }
                         else
                         {
@@ -452,8 +450,7 @@ namespace SelraRex
             // "Internet Explorer V11". DisplayVersion holds the full version from System_Rec.
             // Flagged '0' for both update and system component, it always lands in the main
             // software section.
-            var IE_Version = "Internet Explorer V" + Temp_WebBrowser.Version.Major;
-            SW_Rec.DisplayName = IE_Version;
+            SW_Rec.DisplayName = "Internet Explorer V" + Temp_WebBrowser.Version.Major;
             SW_Rec.DisplayVersion = System_Rec.IEVersion;
             SW_Rec.InstallDate = "";
             SW_Rec.InstallLocation = "";
@@ -470,8 +467,8 @@ namespace SelraRex
             SW_Rec.UninstallString = "";
             // Grows the array unconditionally. If no registry entry was found, slot 0 stays empty
             // with a null DisplayName, which would throw on ToUpper during the sort.
-            SW_Rec_Array = ((SW_Rec_Type[])Microsoft.VisualBasic.CompilerServices.Utils.CopyArray((Array)SW_Rec_Array, new SW_Rec_Type[checked(checked(unchecked(SW_Rec_Array.Length) + 1) - 1 + 1)]));
-            SW_Rec_Array[checked(unchecked(SW_Rec_Array.Length) - 1)] = SW_Rec;
+            SW_Rec_Array = ((SW_Rec_Type[])Microsoft.VisualBasic.CompilerServices.Utils.CopyArray(SW_Rec_Array, new SW_Rec_Type[SW_Rec_Array.Length + 1]));
+            SW_Rec_Array[SW_Rec_Array.Length - 1] = SW_Rec;
             bool Sorted;
             // Bubble sort, case-insensitive by upper-casing DisplayName: the loop repeats until a
             // full pass leaves the order unchanged. Equal names keep their relative order.
@@ -480,7 +477,7 @@ namespace SelraRex
                 Sorted = true;
                 // Compares each adjacent pair (num-1, num) from 1 to Length-1. A single-element
                 // array makes no comparisons and ends after one pass.
-                int cnt = checked(unchecked(SW_Rec_Array.Length) - 1);
+                int cnt = SW_Rec_Array.Length - 1;
                 int num = 1;
                 while (num <= cnt)
                 {
@@ -505,10 +502,9 @@ namespace SelraRex
         {
             var Contents = "";
             var Outfile = Outfile_SWDir() + "\\SW_Inventory.Ini";
-            SW_Rec_Type[] sw_rec_array = SW_Rec_Array;
-            for (int i = 0; i < sw_rec_array.Length; i++)
+            for (int i = 0; i < SW_Rec_Array.Length; i++)
             {
-                var SW_Rec = sw_rec_array[i];
+                var SW_Rec = SW_Rec_Array[i];
                 // Regular entries exclude both updates and system components. Each section is
                 // named after DisplayName, so two products with the same name give duplicate INI
                 // section headers.
@@ -555,10 +551,9 @@ namespace SelraRex
             // Updates get numbered sections, U_1, U_2 and so on, in sorted order. This keeps them
             // unique even when several updates share a name.
             var UpdateCounter = 0;
-            SW_Rec_Type[] sw_rec_array_u = SW_Rec_Array;
-            for (int i = 0; i < sw_rec_array_u.Length; i++)
+            for (int i = 0; i < SW_Rec_Array.Length; i++)
             {
-                var SW_Rec = sw_rec_array_u[i];
+                var SW_Rec = SW_Rec_Array[i];
                 if (Operators.CompareString(Conversions.ToString(SW_Rec.IsUpdate), "1", false) == 0)
                 {
                     UpdateCounter = checked(UpdateCounter + 1);
@@ -610,8 +605,7 @@ namespace SelraRex
         /// </summary>
         public static void Log(string LogString)
         {
-            var TimeNow = DateAndTime.Now;
-            LogString = TimeNow.ToString() + " - " + LogString;
+            LogString = DateAndTime.Now.ToString() + " - " + LogString;
             Console.WriteLine(LogString);
             // A failed file append is swallowed, so logging never interrupts the inventory. The
             // console line has already been written by then.
@@ -622,7 +616,6 @@ namespace SelraRex
             catch (Exception ProjectError)
             {
                 ProjectData.SetProjectError(ProjectError);
-                var ex = ProjectError;
                 ProjectData.ClearProjectError();
             }
         }

@@ -55,7 +55,7 @@ namespace SelraRex
         {
             try
             {
-                Guid parsed = new Guid(sGUID);
+                new Guid(sGUID);
                 return true;
             }
             catch (Exception)

@@ -118,8 +118,7 @@ namespace SelraRex
 
         public static string Get_Native_ProgramFiles()
         {
-            string programFiles = Environment.GetEnvironmentVariable("ProgramFiles").Replace(" (x86)", "");
-            return programFiles;
+            return Environment.GetEnvironmentVariable("ProgramFiles").Replace(" (x86)", "");
         }
 
         public static bool Ensure_Ini_File_Exist(string The_File, string Section)
@@ -143,8 +142,7 @@ namespace SelraRex
                 }
                 catch (Exception ex)
                 {
-                    Exception e = ex;
-                    Log("Error creating file: \"" + The_File + "\" " + e.Message);
+                    Log("Error creating file: \"" + The_File + "\" " + ex.Message);
                     Ensure_Ini_File_Exist = false;
                     ProjectData.ClearProjectError();
                 }
@@ -155,8 +153,7 @@ namespace SelraRex
 
         public static string Get_System_Ini()
         {
-            string iniPath = Environment.GetCommandLineArgs()[1] + @"\Schedule" + @"\System.Ini";
-            return iniPath;
+            return Environment.GetCommandLineArgs()[1] + @"\Schedule" + @"\System.Ini";
         }
 
         [DllImport("advapi32.dll", CharSet = CharSet.Auto, SetLastError = true, EntryPoint = "LookupPrivilegeValue")]
@@ -207,15 +204,13 @@ namespace SelraRex
                 Result = "WorkGroup";
             }
 
-            string domainName = Result;
-            return domainName;
+            return Result;
         }
 
         public static string Get_DNSComputerName()
         {
             long hReg = Get_Reg_Handle(HKEY_LOCAL_MACHINE, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters", KEY_EXECUTE, false);
-            string dnsName = SystemName + "." + Get_Reg_Val(hReg, "Domain");
-            return dnsName;
+            return SystemName + "." + Get_Reg_Val(hReg, "Domain");
         }
 
         public static string Get_DP_URL()
@@ -233,8 +228,7 @@ namespace SelraRex
 
             long hReg_rtnval = Get_Reg_Handle(HKEY_LOCAL_MACHINE, @"SOFTWARE\" + "SOLMEREN-Deploy", KEY_EXECUTE, false);
             DP_URL = Get_Reg_Val(hReg_rtnval, Module1.Product_Information_DP_URL);
-            string dpUrl = DP_URL;
-            return dpUrl;
+            return DP_URL;
         }
 
         public static string Get_X500Name()
@@ -255,7 +249,6 @@ namespace SelraRex
             }
             catch (Exception ex)
             {
-                Exception e = ex;
                 ProjectData.ClearProjectError();
             }
 
@@ -273,15 +266,12 @@ namespace SelraRex
                     X500Name = X500Name + ",DC=" + domain;
             }
 
-            string x500 = X500Name;
-            return x500;
+            return X500Name;
         }
 
         public static bool IsWindows64()
         {
-            string GetIT = System.Environment.GetEnvironmentVariable("ProgramFiles(x86)");
-            bool ReadKey64 = !string.IsNullOrEmpty(GetIT);
-            return ReadKey64;
+            return !string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("ProgramFiles(x86)"));
         }
 
         public static bool AdjustToken(string PrivName)
@@ -312,7 +302,6 @@ namespace SelraRex
             }
             catch (Exception ex)
             {
-                Exception e = ex;
                 AdjustToken = false;
                 ProjectData.ClearProjectError();
             }
@@ -336,7 +325,6 @@ namespace SelraRex
             }
             catch (Exception ex)
             {
-                Exception e = ex;
                 AdjustToken = false;
                 ProjectData.ClearProjectError();
             }
@@ -347,7 +335,6 @@ namespace SelraRex
             }
             catch (Exception ex)
             {
-                Exception e = ex;
                 ProjectData.ClearProjectError();
             }
 
@@ -424,8 +411,7 @@ namespace SelraRex
                 }
                 catch (Exception ex)
                 {
-                    Exception e = ex;
-                    Log(e.Message);
+                    Log(ex.Message);
                     DB_Connect = false;
                     ProjectData.ClearProjectError();
                 }
@@ -450,7 +436,6 @@ namespace SelraRex
             }
             catch (Exception ex)
             {
-                Exception e = ex;
                 AD_Description = "";
                 ProjectData.ClearProjectError();
             }
@@ -470,17 +455,15 @@ namespace SelraRex
                 SQL_Datareader = SQLcmd.ExecuteReader();
                 while (SQL_Datareader.Read())
                 {
-                    string str = Conversions.ToString(SQL_Datareader[0]);
-                    DB_Get_Version = str;
+                    DB_Get_Version = Conversions.ToString(SQL_Datareader[0]);
                 }
 
                 SQL_Datareader.Close();
             }
             catch (Exception ex)
             {
-                Exception e = ex;
-                Log("DB_Get_Version: " + e.Message);
-                DB_Get_Version = Conversions.ToString(-1);
+                Log("DB_Get_Version: " + ex.Message);
+                DB_Get_Version = "-1";
                 ProjectData.ClearProjectError();
                 return DB_Get_Version;
             }
@@ -497,8 +480,7 @@ namespace SelraRex
             int hi1 = checked(SW_Rec_Array.Length - 1);
             for (int idx = idx1; idx <= hi1; idx = checked(idx + 1))
             {
-                ref var refArray1 = ref SW_Rec_Array;
-                refArray1[idx].Software_ID = DB_Do_Software(refArray1[idx]);
+                SW_Rec_Array[idx].Software_ID = DB_Do_Software(SW_Rec_Array[idx]);
             }
 
             foreach (var swRec in SW_Rec_Array)
@@ -523,8 +505,7 @@ namespace SelraRex
             StringEnumerator sqlEnum = Sql_Str.GetEnumerator();
             while (sqlEnum.MoveNext())
             {
-                string s = Conversions.ToString(sqlEnum.Current);
-                Str = Str + ";" + s;
+                Str = Str + ";" + sqlEnum.Current;
             }
 
             try
@@ -540,12 +521,11 @@ namespace SelraRex
             }
             catch (Exception ex)
             {
-                Exception e = ex;
-                if (!e.Message.Contains("Cannot insert duplicate key row in object 'dbo.Manufacturers'"))
+                if (!ex.Message.Contains("Cannot insert duplicate key row in object 'dbo.Manufacturers'"))
                 {
                     Log("- - - - -");
                     Log("SQL : " + Str);
-                    Log("SQL Error: " + e.Message);
+                    Log("SQL Error: " + ex.Message);
                 }
 
                 ProjectData.ClearProjectError();

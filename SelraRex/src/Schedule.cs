@@ -48,8 +48,7 @@ namespace SelraRex
                     {
                         // Any failure while listing or registering is logged here.
                         ProjectData.SetProjectError(ex);
-                        Exception error = ex;
-                        Module1.Log("Scheduled Task ERROR Updating: " + TaskName + " " + error.Message);
+                        Module1.Log("Scheduled Task ERROR Updating: " + TaskName + " " + ex.Message);
                         colTasks = null;
                         ProjectData.ClearProjectError();
                     }
@@ -150,9 +149,8 @@ namespace SelraRex
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception error_Renamed = ex;
                 ret = false;
-                Module1.Log("Scheduled Task ERROR Deleting: " + TaskName + " " + error_Renamed.Message);
+                Module1.Log("Scheduled Task ERROR Deleting: " + TaskName + " " + ex.Message);
                 ProjectData.ClearProjectError();
             }
             return ret;

@@ -116,8 +116,7 @@ namespace SelraRex
             // Input that does not match the shape of the given type raises an
             // InvalidOperationException that reaches the caller. The result must be cast back to
             // that type.
-            object obj = xser.Deserialize(xreader);
-            return obj;
+            return xser.Deserialize(xreader);
         }
 
         static void XML_Encode_SW(Module1.SW_Rec_Type[] SW) => XML_Encode_Array(SW);

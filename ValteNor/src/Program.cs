@@ -39,15 +39,13 @@ namespace ValteNor
             catch (System.Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                System.Exception ex2 = ex;
                 ProjectData.ClearProjectError();
             }
         }
 
         public static string GetUserName()
         {
-            string UserName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
-            return UserName;
+            return System.Security.Principal.WindowsIdentity.GetCurrent().Name;
         }
 
         public static Boolean CertInstall()
@@ -92,12 +90,10 @@ namespace ValteNor
                 WebReq.ContentType = "application/x-www-form-urlencoded";
                 // ContentLength must equal the exact number of bytes written to the request stream
                 // below.
-                long length = Buffer.Length;
-                long num = length;
-                WebReq.ContentLength = num; // byte total stream on post data.
+                WebReq.ContentLength = Buffer.Length; // byte total stream on post data.
 
                 System.IO.Stream PostData = WebReq.GetRequestStream();  // We need to count how many bytes we are sending. must be same as ContentLength.
-                PostData.Write(Buffer, 0, checked((int)length));
+                PostData.Write(Buffer, 0, Buffer.Length);
                 PostData.Close();
 
                 Log("Https request written");
@@ -127,7 +123,7 @@ namespace ValteNor
 
                         foreach (X509Certificate2 cert in store.Certificates)
                         {
-                            if (cert.Issuer.StartsWith("CN=SOLMEREN-Deploy-") == true)
+                            if (cert.Issuer.StartsWith("CN=SOLMEREN-Deploy-"))
                             {
                                 store.Remove(cert);
                             }
@@ -136,7 +132,6 @@ namespace ValteNor
                     catch (System.Exception ex)
                     {
                         ProjectData.SetProjectError(ex);
-                        System.Exception ex2 = ex;
                         ProjectData.ClearProjectError();
                     }
                     finally
@@ -164,8 +159,6 @@ namespace ValteNor
 
                     // The PFX must hold at least three certificates; fewer throws here and the
                     // outer handler returns false. Only the third one is installed.
-                    X509Certificate2 Cert0 = cc[0];
-                    X509Certificate2 Cert1 = cc[1];
                     X509Certificate2 Cert2 = cc[2];
 
                     Log("Opening cert store");
@@ -219,13 +212,13 @@ namespace ValteNor
                 // If fewer than four arguments are given, indexing throws. The catch below then
                 // logs the values read so far, and unset ones appear as empty text.
                 Tenant_ID = global::ValteNor.My.MyProject.Application.CommandLineArgs[0];
-                Log("T " + Tenant_ID); ;
+                Log("T " + Tenant_ID);
 
                 Expected_GUID = global::ValteNor.My.MyProject.Application.CommandLineArgs[1];
-                Log(Expected_GUID); ;
+                Log(Expected_GUID);
 
                 DomainName = global::ValteNor.My.MyProject.Application.CommandLineArgs[2];
-                Log(DomainName); ;
+                Log(DomainName);
 
                 Tenant_User_Email = global::ValteNor.My.MyProject.Application.CommandLineArgs[3];
                 Log(Tenant_User_Email);
@@ -236,8 +229,7 @@ namespace ValteNor
             catch (System.Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                System.Exception ex6 = ex;
-                Log("SOLMEREN-GetCert.Exe  Error obtaining user certificate \r\n" + Tenant_ID + "\r\n" + Expected_GUID + "\r\n" + DomainName + "\r\n" + Tenant_User_Email + " \r\n" + ex6.Message);
+                Log("SOLMEREN-GetCert.Exe  Error obtaining user certificate \r\n" + Tenant_ID + "\r\n" + Expected_GUID + "\r\n" + DomainName + "\r\n" + Tenant_User_Email + " \r\n" + ex.Message);
 
                 ProjectData.ClearProjectError();
             }
