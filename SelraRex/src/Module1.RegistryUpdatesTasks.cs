@@ -32,7 +32,7 @@ namespace SelraRex
 							IntPtr myIntPtr = Marshal.AllocHGlobal(4);
 							Marshal.WriteInt32(myIntPtr, checked((int) Local_Value));
 							// Type 4 is REG_DWORD and the data size is always 4 bytes.
-							RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 4, myIntPtr, (IntPtr) 4);
+							RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) REG_DWORD, myIntPtr, (IntPtr) 4);
 							Marshal.FreeHGlobal(myIntPtr);
 							break;
 						}
@@ -45,7 +45,7 @@ namespace SelraRex
 							// The unchecked cast keeps only the low 32 bits, so a Long above Int32
 							// range is stored truncated rather than throwing.
 							Marshal.WriteInt32(myIntPtr, (int) Local_Value);
-							RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 4, myIntPtr, (IntPtr) 4);
+							RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) REG_DWORD, myIntPtr, (IntPtr) 4);
 							Marshal.FreeHGlobal(myIntPtr);
 							break;
 						}
@@ -53,24 +53,24 @@ namespace SelraRex
 					case VariantType.String:
 						{
 							Value = RuntimeHelpers.GetObjectValue(Value);
-							if (DataType == 1) {
+							if (DataType == REG_SZ) {
 								// Type 1 (REG_SZ) gets one trailing null and type 7 (REG_MULTI_SZ)
 								// gets two, which ends the list. Any other DataType writes nothing
 								// but still returns true.
 								Value = Operators.AddObject(Value, ControlChars.NullChar);
-							} else if (DataType == 7) {
+							} else if (DataType == REG_MULTI_SZ) {
 								Value = Operators.AddObject(Operators.AddObject(Value, ControlChars.NullChar), ControlChars.NullChar);
 							}
 							IntPtr myIntPtr = Marshal.StringToHGlobalAuto(Conversions.ToString(Value));
-							if (DataType == 1) {
+							if (DataType == REG_SZ) {
 								// The REG_SZ size is given in bytes: two per character, including
 								// the appended null. "ab" plus its null is 3 characters, so 6
 								// bytes.
-								RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 1, myIntPtr, (IntPtr) checked(Strings.Len(RuntimeHelpers.GetObjectValue(Value)) * 2));
+								RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) REG_SZ, myIntPtr, (IntPtr) checked(Strings.Len(RuntimeHelpers.GetObjectValue(Value)) * 2));
 
-							} else if (DataType == 7) {
+							} else if (DataType == REG_MULTI_SZ) {
 								// The REG_MULTI_SZ size is in bytes as well, both nulls included.
-								RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 7, myIntPtr, (IntPtr) checked(Strings.Len(RuntimeHelpers.GetObjectValue(Value)) * 2));
+								RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) REG_MULTI_SZ, myIntPtr, (IntPtr) checked(Strings.Len(RuntimeHelpers.GetObjectValue(Value)) * 2));
 							}
 							Marshal.FreeHGlobal(myIntPtr);
 
@@ -86,7 +86,7 @@ namespace SelraRex
 							IntPtr myIntPtr = Marshal.AllocHGlobal(myByte.Length);
 							Marshal.Copy(myByte, 0, myIntPtr, myByte.Length);
 							{
-								RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) 3, myIntPtr, (IntPtr) myByte.Length);
+								RegSetValueEx((IntPtr) Reg_Handle, ref ValueName, 0, (IntPtr) REG_BINARY, myIntPtr, (IntPtr) myByte.Length);
 								Marshal.FreeHGlobal(myIntPtr);
 
 								break;
@@ -153,8 +153,8 @@ namespace SelraRex
 			MyProject.Computer.Registry.SetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Policies\\Microsoft\\Windows\\WindowsUpdate\\AU", "UseWuServer", UseWuServer, Microsoft.Win32.RegistryValueKind.DWord);
 			
 			try {
-				long MyReg = Get_Reg_Handle(HKEY_LOCAL_MACHINE, "SOFTWARE\\Policies\\Microsoft\\Windows\\WindowsUpdate\\AU", 2, true);
-				Set_Reg_Val(MyReg, 4, "UseWuServer", UseWuServer);
+				long MyReg = Get_Reg_Handle(HKEY_LOCAL_MACHINE, "SOFTWARE\\Policies\\Microsoft\\Windows\\WindowsUpdate\\AU", KEY_SET_VALUE, true);
+				Set_Reg_Val(MyReg, REG_DWORD, "UseWuServer", UseWuServer);
 				RegCloseKey((IntPtr) MyReg);
 			} catch (Exception ex) {
 				
@@ -484,7 +484,7 @@ namespace SelraRex
 			Handle = tempref_Handle;
 			// Returns 0 on any failure, which the other methods take to mean there is no key.
 			// Handles are kept in 32 bits through the int out parameter.
-			return  Ret == 0 ? Handle : 0;
+			return  Ret == ERROR_SUCCESS ? Handle : 0;
 		}
 		
 		public static string Get_Reg_Val (long Reg_Handle, string ValueName)
@@ -505,20 +505,20 @@ namespace SelraRex
 				TvarType = tempref_TvarType;
 
 				
-				if (Ret == 234 | Ret == 0) {
+				if (Ret == ERROR_MORE_DATA | Ret == ERROR_SUCCESS) {
 					Value = Strings.Space(MaxValueLen);
-					if (Ret == 0) {
+					if (Ret == ERROR_SUCCESS) {
 						// Types 1 and 2 (REG_SZ and REG_EXPAND_SZ) are returned with nulls removed
 						// and trimmed, and types 3 and 4 of up to four bytes as a decimal number. All
 						// other types, longer binary data and all failures give an empty string.
-						if (TvarType == 1 | TvarType == 2) {
+						if (TvarType == REG_SZ | TvarType == REG_EXPAND_SZ) {
 							int tempref_Type = 0;
 							Ret = RegQueryValueEx((IntPtr) Reg_Handle, ref ValueName, 0, ref tempref_Type, ref Value, ref MaxValueLen);
-							if (Ret == 0) {
+							if (Ret == ERROR_SUCCESS) {
 								Value = Value.Replace(Constants.vbNullChar, "");
 								result = Value.Trim();
 							}
-						} else if (TvarType == 3 | TvarType == 4) {
+						} else if (TvarType == REG_BINARY | TvarType == REG_DWORD) {
 							uint MyData = 0;
 							int tempref_Type = 0;
 							int tempref_MyData = checked((int) MyData);
@@ -527,7 +527,7 @@ namespace SelraRex
 							Ret = RegQueryValueExi((IntPtr) Reg_Handle, ref ValueName, 0, ref tempref_Type, ref tempref_MyData, ref MaxValueLen);
 							MyData = unchecked((uint) tempref_MyData);
 							
-							if (Ret == 0) {
+							if (Ret == ERROR_SUCCESS) {
 								result = MyData.ToString();
 								
 							}
@@ -556,7 +556,7 @@ namespace SelraRex
 				int MaxNameLen = 65535;
 				string Value = Strings.Space(MaxNameLen);
 				sRet = RegEnumKeyEx((IntPtr) Reg_Handle, i, ref Value, ref MaxNameLen, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
-				if (sRet != 0) {
+				if (sRet != ERROR_SUCCESS) {
 					break;
 				}
 				{

@@ -106,7 +106,7 @@ namespace SelraRex
             }
 
             result = RegLoadKey((IntPtr)HKEY_USERS, ref hiveKeyName, ref The_Hive);
-            if (result == 0)
+            if (result == ERROR_SUCCESS)
             {
                 StringCollection wowKeys = new StringCollection();
                 StringCollection nativeKeys = new StringCollection();

@@ -221,9 +221,9 @@ namespace SelraRex
             {
                 long hReg;
                 hReg = Get_Reg_Handle(HKEY_LOCAL_MACHINE, @"SOFTWARE\" + "SOLMEREN-Deploy", KEY_SET_VALUE, Force64: false);
-                Set_Reg_Val(hReg, 1L, Product_Information_DP_URL, DP_URL);
+                Set_Reg_Val(hReg, REG_SZ, Product_Information_DP_URL, DP_URL);
                 hReg = Get_Reg_Handle(HKEY_LOCAL_MACHINE, @"SOFTWARE\" + "SOLMEREN-Deploy", KEY_SET_VALUE, Force64: true);
-                Set_Reg_Val(hReg, 1L, Product_Information_DP_URL, DP_URL);
+                Set_Reg_Val(hReg, REG_SZ, Product_Information_DP_URL, DP_URL);
             }
 
             long hReg_rtnval = Get_Reg_Handle(HKEY_LOCAL_MACHINE, @"SOFTWARE\" + "SOLMEREN-Deploy", KEY_EXECUTE, false);
@@ -242,9 +242,9 @@ namespace SelraRex
                 if (X500Name != "")
                 {
                     long hReg_rtnval = Get_Reg_Handle(HKEY_LOCAL_MACHINE, @"SOFTWARE\" + "SOLMEREN-Deploy", KEY_SET_VALUE, false);
-                    Set_Reg_Val(hReg_rtnval, 1L, "X500Name", X500Name);
+                    Set_Reg_Val(hReg_rtnval, REG_SZ, "X500Name", X500Name);
                     hReg_rtnval = Get_Reg_Handle(HKEY_LOCAL_MACHINE, @"SOFTWARE\" + "SOLMEREN-Deploy", KEY_SET_VALUE, true);
-                    Set_Reg_Val(hReg_rtnval, 1L, "X500Name", X500Name);
+                    Set_Reg_Val(hReg_rtnval, REG_SZ, "X500Name", X500Name);
                 }
             }
             catch (Exception ex)
