@@ -473,15 +473,13 @@ namespace SelraRex
 		
 		public static long Get_Reg_Handle (int Root, string Key, int Access, bool Force64)
 		{
-			long Handle = default(long);
+			int Handle = 0;
 			long Ret = default;
-			int tempref_Handle = checked((int) Handle);
 			if (Force64) {
-				Ret = RegOpenKeyEx((IntPtr) Root, ref Key, 0, checked(Access + KEY_WOW64_64KEY), ref tempref_Handle);
+				Ret = RegOpenKeyEx((IntPtr) Root, ref Key, 0, checked(Access + KEY_WOW64_64KEY), ref Handle);
 			} else {
-				Ret = RegOpenKeyEx((IntPtr) Root, ref Key, 0,  Access, ref tempref_Handle);
+				Ret = RegOpenKeyEx((IntPtr) Root, ref Key, 0,  Access, ref Handle);
 			}
-			Handle = tempref_Handle;
 			// Returns 0 on any failure, which the other methods take to mean there is no key.
 			// Handles are kept in 32 bits through the int out parameter.
 			return  Ret == ERROR_SUCCESS ? Handle : 0;
@@ -493,16 +491,14 @@ namespace SelraRex
 			
 			int MaxValueLen = 0;
 			string Value = "";
-			long TvarType = default;
+			int TvarType = 0;
 			
 			if (Reg_Handle != 0) {
 			    MaxValueLen = 65535;
 				Value = Strings.Space(MaxValueLen);
-				int tempref_TvarType = checked((int) TvarType);
 				// The first call only finds the type and needed size. 234 (ERROR_MORE_DATA) is
 				// accepted here, but a value is read only when this probe returns 0.
-				long Ret =  RegQueryValueEx((IntPtr) Reg_Handle, ref ValueName, 0, ref tempref_TvarType, ref Value, ref MaxValueLen);
-				TvarType = tempref_TvarType;
+				long Ret =  RegQueryValueEx((IntPtr) Reg_Handle, ref ValueName, 0, ref TvarType, ref Value, ref MaxValueLen);
 
 				
 				if (Ret == ERROR_MORE_DATA | Ret == ERROR_SUCCESS) {

@@ -476,9 +476,8 @@ namespace SelraRex
         public static bool DB_SW_do()
         {
             bool DB_SW_do = true;
-            int idx1 = 0;
             int hi1 = checked(SW_Rec_Array.Length - 1);
-            for (int idx = idx1; idx <= hi1; idx = checked(idx + 1))
+            for (int idx = 0; idx <= hi1; idx = checked(idx + 1))
             {
                 SW_Rec_Array[idx].Software_ID = DB_Do_Software(SW_Rec_Array[idx]);
             }
